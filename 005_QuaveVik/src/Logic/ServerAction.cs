@@ -1,0 +1,20 @@
+using Core.Security;
+using Core.WebApiResponses.Auth;
+using GenHTTP.Api.Protocol;
+using Newtonsoft.Json;
+
+namespace QuaveVik.Logic
+{
+    public enum ServerAction
+    {
+        /// <summary>
+        /// Zero, so an unset action is InvalidOrEmpty. Stop is 1 and Restart 4, so reordering
+        /// changes them.
+        /// </summary>
+        InvalidOrEmpty = 0,
+        Stop,
+        Start,
+        Kill,
+        Restart
+    }
+}

@@ -1,0 +1,19 @@
+namespace QuaveVik.Params
+{
+	/// <summary>
+	/// Level of detail for backup listings.
+	/// </summary>
+	public enum BackupFilter
+	{
+		Full,
+		Limited
+	}
+
+	public static class BackupFilterExtensions
+	{
+		/// <summary>
+		/// False for numbers cast to the enum that have no named member.
+		/// </summary>
+		public static bool IsValid(this BackupFilter @this) => Enum.IsDefined(typeof(BackupFilter), @this);
+	}
+}

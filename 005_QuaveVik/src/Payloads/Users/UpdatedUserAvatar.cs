@@ -1,0 +1,7 @@
+namespace QuaveVik.Payloads.Users
+{
+	public class UpdatedUserAvatar
+	{
+		public Guid AvatarIdentifier { get; set; }
+	}
+}
