@@ -279,7 +279,7 @@ namespace Core
         /// Bat file mode runs the file through cmd /C. Otherwise the Java path and the filled-in
         /// line are passed separately.
         /// </summary>
-        private ProcessStartArguments BuildStartupArguments()
+        protected virtual ProcessStartArguments BuildStartupArguments()
         {
             if (StartupMethode == ServerStartupMethode.BatFile)
             {

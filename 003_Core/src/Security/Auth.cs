@@ -306,7 +306,7 @@ namespace Core.Security
         {
             const string allowedChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789&é'(§è!çà)-/*-+^$ùµ=:;,?./+%£*¨_";
             return new string(Enumerable.Repeat(allowedChars, 60)
-              .Select(s => s[RandomNumberGenerator.GetInt32(s.Length)]).ToArray());
+              .Select(s => s[GetInt32(s.Length)]).ToArray());
         }
 
         /// <summary>
@@ -316,7 +316,25 @@ namespace Core.Security
         {
             const string allowedChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
             return new string(Enumerable.Repeat(allowedChars, 120)
-              .Select(s => s[RandomNumberGenerator.GetInt32(s.Length)]).ToArray());
+              .Select(s => s[GetInt32(s.Length)]).ToArray());
+        }
+
+        /// <summary>
+        /// A uniform random number from 0 up to toExclusive, drawn from the cryptographic RNG.
+        /// </summary>
+        private static int GetInt32(int toExclusive)
+        {
+            using var rng = RandomNumberGenerator.Create();
+            var bytes = new byte[4];
+            uint limit = uint.MaxValue - uint.MaxValue % (uint)toExclusive;
+            uint value;
+            do
+            {
+                rng.GetBytes(bytes);
+                value = BitConverter.ToUInt32(bytes, 0);
+            } while (value >= limit);
+
+            return (int)(value % (uint)toExclusive);
         }
     }
 }

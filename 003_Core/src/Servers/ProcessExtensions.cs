@@ -48,4 +48,27 @@ internal static class ProcessExtensions
 
         return Enumerable.Empty<Process>();
     }
+
+    /// <summary>
+    /// Ends the child processes found, with their own children, then the process itself.
+    /// </summary>
+    public static void Kill(this Process process, bool entireProcessTree)
+    {
+        if (entireProcessTree)
+        {
+            foreach (var child in process.GetChildProcesses())
+            {
+                try
+                {
+                    child.Kill(true);
+                }
+                catch (Exception)
+                {
+                    // Already ended.
+                }
+            }
+        }
+
+        process.Kill();
+    }
 }

@@ -34,7 +34,9 @@ public class ServerProcess
             RedirectStandardInput = true,
             CreateNoWindow = true,
             WindowStyle = ProcessWindowStyle.Hidden,
-            WorkingDirectory = pathServer
+            // Process start doesn't map '\' separators on other systems, so they are turned into
+            // the system's own here.
+            WorkingDirectory = pathServer.Replace('\\', System.IO.Path.DirectorySeparatorChar)
         };
     }
 
@@ -135,11 +137,11 @@ public class ServerProcess
         {
             _cmd = null;
 
-            // The mapping is inverted: the flag set yields Regular and the flag clear yields
-            // ThroughMcss. Consumers depend on this mapping.
+            // A stop the program asked for is ThroughMcss; any other exit, such as a crash, is
+            // External.
             Exited?.Invoke(_serverWasStoppedThroughMcss
-                ? ServerStopOrigin.Regular
-                : ServerStopOrigin.ThroughMcss);
+                ? ServerStopOrigin.ThroughMcss
+                : ServerStopOrigin.External);
         };
 
         _cmd.OutputDataReceived += (s, e) => { DataReceived?.Invoke(e.Data); };

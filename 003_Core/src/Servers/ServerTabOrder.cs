@@ -12,6 +12,7 @@ public enum ServerTabOrder
     DateAscending,
     DateDescending,
     Custom,
+    Running,
 }
 
 public static class ServerTabOrderExtensions

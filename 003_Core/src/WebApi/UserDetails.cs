@@ -4,10 +4,10 @@ using System.Collections.Generic;
 namespace Core.WebApi;
 
 /// <summary>
-/// Account view without the password field. As a struct, copies share the PanelSettings and catalog
-/// references, so editing the dictionary through one copy is seen by all.
+/// Account view without the password field. It shares the PanelSettings reference with the stored
+/// account, while the catalog is the copy its creator hands in.
 /// </summary>
-public struct UserDetails
+public class UserDetails
 {
     /// <summary>
     /// Unique Guid that describes a user
@@ -44,8 +44,7 @@ public struct UserDetails
     public bool HasAccessToAllServers { get; set; }
 
     /// <summary>
-    /// Default(UserDetails) leaves this and the catalog null, because only the full constructor
-    /// assigns them.
+    /// Set, with the catalog, by the constructor from the stored account.
     /// </summary>
     public PanelSettings PanelSettings { get; set; }
 

@@ -1,0 +1,9 @@
+using System;
+
+namespace Core.Events
+{
+    public interface IBaseEventArgs
+    {
+        Guid EventId { get; set; }
+    }
+}

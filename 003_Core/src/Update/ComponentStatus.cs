@@ -1,0 +1,9 @@
+namespace Core.Update;
+
+public enum ComponentStatus
+{
+    UpToDate,
+    Outdated,
+    UpdateCheckFailed,
+    RestartRequired
+}

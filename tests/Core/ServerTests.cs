@@ -1,0 +1,66 @@
+using Core.Servers;
+using System.Diagnostics;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Tests.Core;
+
+public class ServerTests
+{
+    [Fact]
+    public void VanillaServerStartsTakesCommandsTracksPlayersStopsAndIsKilled()
+    {
+        using var folder = new GameServerFolder();
+        var server = folder.CreateVanillaServer();
+        var statuses = new List<ServerStatus>();
+        server.StatusChanged += s => { lock (statuses) statuses.Add(s); };
+
+        server.Start();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
+        Assert.Equal(ServerStatus.Starting, statuses[0]);
+
+        server.SendCommands(new[] { "list" });
+        GameServerFolder.WaitFor(() => server.Console.Contains("players online", true));
+
+        using (var player = new TcpClient("127.0.0.1", folder.Port))
+        {
+            var writer = new StreamWriter(player.GetStream()) { AutoFlush = true };
+            writer.WriteLine("Steve");
+            GameServerFolder.WaitFor(() => server.PlayerManager.Count() == 1);
+            Assert.Equal("Steve", server.PlayerManager.Players.Single().Username);
+        }
+        GameServerFolder.WaitFor(() => !server.AreTherePlayersOnline);
+
+        server.Stop();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Offline);
+        Assert.Contains(ServerStatus.Stopping, statuses);
+
+        server.Start();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
+        server.Kill();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Offline);
+    }
+
+    [Fact]
+    public void ElevatedServerRestartsAfterACrashButNotAfterAStopThroughTheProgram()
+    {
+        using var folder = new GameServerFolder();
+        var server = folder.CreateVanillaServer();
+        server.KeepOnline = ServerKeepOnlineSetting.Elevated;
+        int starts = 0;
+        server.StatusChanged += s => { if (s == ServerStatus.Starting) Interlocked.Increment(ref starts); };
+
+        server.Start();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
+
+        string processName = server.ServerProcess.ProcessName;
+        Process.GetProcessById(int.Parse(processName.Substring(processName.LastIndexOf('_') + 1))).Kill();
+        GameServerFolder.WaitFor(() => starts == 2 && server.Status == ServerStatus.Online);
+
+        server.Stop();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Offline);
+        Thread.Sleep(1500);
+        Assert.Equal(ServerStatus.Offline, server.Status);
+        Assert.Equal(2, starts);
+    }
+}

@@ -1,0 +1,60 @@
+using Core;
+using Core.Servers;
+using Core.Servers.Implementation;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Tests;
+
+/// <summary>
+/// A temporary server folder holding the game-server stand-in as its server file, on a free port.
+/// </summary>
+public sealed class GameServerFolder : IDisposable
+{
+    public string Path { get; }
+    public int Port { get; } = FreePort();
+
+    public GameServerFolder(string serverFileName = "vanilla.jar")
+    {
+        Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mcss-test-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path);
+        File.Copy(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gameserver.jar"), System.IO.Path.Combine(Path, serverFileName));
+        File.WriteAllText(System.IO.Path.Combine(Path, "server.properties"), $"server-port={Port}\n");
+    }
+
+    public VanillaServer CreateVanillaServer()
+    {
+        return new VanillaServer(Path, ServerType.DefaultServerType, new PlayerManager()) { ServerPort = Port };
+    }
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public static void WaitFor(Func<bool> condition, int timeoutMs = 20000)
+    {
+        var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+        while (!condition())
+        {
+            if (DateTime.UtcNow > until)
+                throw new TimeoutException("Condition not met in time.");
+            Thread.Sleep(50);
+        }
+    }
+
+    public void Dispose()
+    {
+        try
+        {
+            Directory.Delete(Path, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}
