@@ -18,6 +18,7 @@ public class ServerTests
         server.Start();
         GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
         Assert.Equal(ServerStatus.Starting, statuses[0]);
+        GameServerFolder.WaitFor(() => server.Statistics.MemoryUsed > 0 && server.Statistics.Cpu != null);
 
         server.SendCommands(new[] { "list" });
         GameServerFolder.WaitFor(() => server.Console.Contains("players online", true));
