@@ -10,6 +10,11 @@ namespace AppGlobals
     public static class SystemInfo
     {
         /// <summary>
+        ///     Address GetLocalIp routes towards to find the outgoing interface; nothing is sent to it.
+        /// </summary>
+        public static string LocalIpProbeAddress { get; set; } = "8.8.8.8";
+
+        /// <summary>
         ///     Returns local ip address by establishing a socket connection. Yields 127.0.0.1 if no internet connection is
         ///     found.
         /// </summary>
@@ -22,7 +27,7 @@ namespace AppGlobals
                 using (var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.IP))
                 {
                     // Any port works here; the host only selects the route.
-                    socket.Connect("8.8.8.8", 65530);
+                    socket.Connect(LocalIpProbeAddress, 65530);
                     return (socket.LocalEndPoint as IPEndPoint).Address.ToString();
                 }
             }

@@ -81,6 +81,12 @@ namespace AppGlobals
         /// <summary>Query to search with Google.</summary>
         public static string GoogleSearchQuery { get; } = "https://www.google.com/search?q={0}";
 
+        /// <summary>Base URL of the backend service: public IP, player profiles and heads, builds.</summary>
+        public static string BackendApi { get; set; } = "https://api.serverhost.example";
+
+        /// <summary>URL that usage data is posted to.</summary>
+        public static string TelemetryApi { get; set; } = "https://bstats.org/api/v2/data/other";
+
         /// <summary>mailto-link that will open the default mail client.</summary>
         public static string MailBugReport { get; } = "mailto:bug@serverhost.example?subject=Automatic%20Bug%20Report&body={0}";
     }

@@ -121,7 +121,7 @@ namespace LogicLayer
 
             // If the suspend option was selected, we need to stop the server before starting the backup.
             // Only do this if the server has status different from stopped.
-            if (backupProfile.Suspend && _serverManager.GetServer(guidOfServer).Status != ServerStatus.Stopped) {
+            if (backupProfile.Suspend && _serverManager.GetServer(guidOfServer).Status != ServerStatus.Offline) {
                 // Declared before assignment so the lambda can refer to itself and unsubscribe
                 // after its first run, keeping later exits from starting more backups.
                 Action<ServerStopOrigin> onServerExited = null;
@@ -283,12 +283,10 @@ namespace LogicLayer
 
             GetBackupHistory(guidOfServer).Add(history.Id, history);
 
-            // Keeps at most 15 history entries by removing the first key; Dictionary keys
-            // generally follow insertion order only while nothing has been removed, so the dropped
-            // entry may not be the oldest.
+            // Keeps the newest 15 history entries by dropping the one completed first.
             if (GetBackupHistory(guidOfServer).Count > 15)
             {
-                GetBackupHistory(guidOfServer).Remove(GetBackupHistory(guidOfServer).Keys.First());
+                GetBackupHistory(guidOfServer).Remove(GetBackupHistory(guidOfServer).Values.OrderBy(h => h.JobReport.CompletedAt).First().Id);
             }
         }
 

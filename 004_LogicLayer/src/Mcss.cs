@@ -7,6 +7,7 @@ using LogicLayer.Config;
 using Logging;
 using System.Windows.Forms;
 using Core.Configuration;
+using Core.Servers;
 using Core.ServerAssets.ServerObjects;
 using Newtonsoft.Json;
 

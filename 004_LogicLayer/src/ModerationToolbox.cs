@@ -106,7 +106,7 @@ namespace LogicLayer
                     return GetObjectsFromConfigFile<BannedPlayer>(configFile, isBedrock);
                 case ConfigFile.BannedIps:
                     return GetObjectsFromConfigFile<BannedIp>(configFile, isBedrock);
-                case ConfigFile.Whitelist:
+                case ConfigFile.WhitelistedPlayers:
                     return GetObjectsFromConfigFile<WhitelistedPlayer>(configFile, isBedrock);
             }
             // Returns null for any other config file value, unlike the generic reader, which

@@ -19,6 +19,7 @@ using Telemetry;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 using Core.DataTransferObjects;
+using ServerStartupMethode = Core.Servers.ServerStartupMethode;
 
 namespace LogicLayer
 {
@@ -80,10 +81,10 @@ namespace LogicLayer
                         // queued so they can still fire, for example a scheduled start.
                         Scheduler.UnqueueTasks(GetServer(info.Guid).ScheduledIntervalTasks.Select(t => t.TaskId));
                         break;
-                    case ServerStatus.Running:
+                    case ServerStatus.Online:
                         Logger.Info("Queuing tasks for " + GetServer(info.Guid).Name);
-                        // Interval tasks run only while the server is running, so they are queued
-                        // each time it reaches Running and dropped again when it goes Offline.
+                        // Interval tasks run only while the server is online, so they are queued
+                        // each time it comes Online and dropped again when it goes Offline.
                         Scheduler.QueueTasks(GetServer(info.Guid).ScheduledIntervalTasks);
                         break;
                 }
@@ -111,11 +112,11 @@ namespace LogicLayer
                         var playableServer = (server as IPlayableServer);
                         switch (scheduledTask.PlayerRequirement)
                         {
-                            // The task is skipped when the current player state is the one named.
-                            // Players returns when someone is online and NoPlayers returns when
-                            // nobody is, so each value runs its job only in the opposite state.
-                            case TaskPlayerRequirement.Players when playableServer.AreTherePlayersOnline:
-                            case TaskPlayerRequirement.NoPlayers when !playableServer.AreTherePlayersOnline:
+                            // The task is skipped when the player state is not the one named:
+                            // Players runs only while someone is online, NoPlayers only while
+                            // nobody is.
+                            case TaskPlayerRequirement.Players when !playableServer.AreTherePlayersOnline:
+                            case TaskPlayerRequirement.NoPlayers when playableServer.AreTherePlayersOnline:
                                 return;
                         }
                     }
@@ -213,7 +214,7 @@ namespace LogicLayer
                 newServer.StartupMethode = startupMethode;
                 switch (newServer.StartupMethode)
                 {
-                    case ServerStartupMethode.StartupLine:
+                    case ServerStartupMethode.JavaStartupLine:
                         // Only the default jar placeholder in the template is replaced. A template
                         // without "[SERVERTYPE.NAME].jar" keeps its current startup line.
                         newServer.StartupLineTemplate =
@@ -389,7 +390,7 @@ namespace LogicLayer
 
         public bool ValidateServerLaunchOptions(IServer server)
         {
-            if (server.StartupMethode == ServerStartupMethode.StartupLine)
+            if (server.StartupMethode == ServerStartupMethode.JavaStartupLine)
             {
                 var startupOptions = server.AttemptToGetPathToServerFileFromStartupLine();
                 return (_data.DoesFileExist(startupOptions));
@@ -428,8 +429,7 @@ namespace LogicLayer
                 switch (server.Status)
                 {
                     case ServerStatus.Starting:
-                    case ServerStatus.Loading:
-                    case ServerStatus.Running:
+                    case ServerStatus.Online:
                         return true;
                 }
             }
@@ -477,12 +477,8 @@ namespace LogicLayer
 
         public IEnumerable<IServer> GetServersByGuids(IEnumerable<Guid> guids)
         {
-            // When the count of guids equals the number of servers, every server is returned
-            // without checking the guids. For example, 3 unrelated guids with 3 servers loaded
-            // still return all 3 servers.
-            return guids.Count() == _servers.Keys.Count
-                ? _servers.Values
-                : guids.Where(guid => _servers.ContainsKey(guid)).Select(guid => _servers[guid]);
+            // Unknown guids are skipped.
+            return guids.Where(guid => _servers.ContainsKey(guid)).Select(guid => _servers[guid]);
         }
 
         public void Update(Guid guid)
@@ -627,11 +623,10 @@ namespace LogicLayer
             {
                 switch (server.Status)
                 {
-                    case ServerStatus.Running:
+                    case ServerStatus.Online:
                         server.Stop();
                         break;
                     case ServerStatus.Starting:
-                    case ServerStatus.Loading:
                         server.Kill();
                         break;
                 }
@@ -742,7 +737,7 @@ namespace LogicLayer
             GetServer(task.GuidOfServer).ScheduledTasks.Add(task.TaskId, task);
 
             // Only fixed-time tasks are queued on creation. Interval tasks wait until their server
-            // reaches Running.
+            // comes Online.
             if (task.Timing is FixedTime)
                 Scheduler.QueueTask(task);
 
@@ -955,7 +950,7 @@ namespace LogicLayer
 
             var serverType = _serverTypes[GetServerTypeGuid()];
 
-            var server = CreateServerFromType(serverPath, serverType);
+            IServer server = CreateServerFromType(serverPath, serverType);
             server = ConfigTranslator.TranslateServerConfig(server, config);
 
 
@@ -992,7 +987,7 @@ namespace LogicLayer
 
             //Check the server version.
             string serverJar;
-            if (server.StartupMethode == ServerStartupMethode.StartupLine)
+            if (server.StartupMethode == ServerStartupMethode.JavaStartupLine)
             {
                 serverJar = server.AttemptToGetPathToServerFileFromStartupLine();
             }
@@ -1096,10 +1091,10 @@ namespace LogicLayer
 
             return Globals.McssSettings.ServerTabsOrder switch
             {
-                ServerTabOrder.Alphabetical => GetDefaultOrder(),
-                ServerTabOrder.ReverseAlphabetical => _servers.Values.OrderByDescending(s => s.Name).ToList(),
-                ServerTabOrder.Created => _servers.Values.OrderBy(s => s.CreationDate).ToList(),
-                ServerTabOrder.ReverseCreated => _servers.Values.OrderByDescending(s => s.CreationDate).ToList(),
+                ServerTabOrder.NameAscending => GetDefaultOrder(),
+                ServerTabOrder.NameDescending => _servers.Values.OrderByDescending(s => s.Name).ToList(),
+                ServerTabOrder.DateAscending => _servers.Values.OrderBy(s => s.CreationDate).ToList(),
+                ServerTabOrder.DateDescending => _servers.Values.OrderByDescending(s => s.CreationDate).ToList(),
                 ServerTabOrder.Custom => GetCustomOrderOrDefault(),
                 _ => GetDefaultOrder()
             };

@@ -4,7 +4,7 @@ using Core.Security;
 using Core.WebApi;
 using Xunit;
 
-namespace Tests.Core;
+namespace Tests;
 
 [Collection("Globals")]
 public class AuthTests

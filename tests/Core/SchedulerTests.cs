@@ -2,7 +2,7 @@ using Core.Scheduling;
 using Core.Scheduling.Timings;
 using Xunit;
 
-namespace Tests.Core;
+namespace Tests;
 
 public class SchedulerTests
 {

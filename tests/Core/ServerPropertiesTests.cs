@@ -1,7 +1,7 @@
 using Core.Servers;
 using Xunit;
 
-namespace Tests.Core;
+namespace Tests;
 
 public class ServerPropertiesTests
 {

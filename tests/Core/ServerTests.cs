@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.Net.Sockets;
 using Xunit;
 
-namespace Tests.Core;
+namespace Tests;
 
 public class ServerTests
 {

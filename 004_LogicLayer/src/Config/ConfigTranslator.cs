@@ -154,13 +154,13 @@ public static class ConfigTranslator
                 settings.ServerTabsOrder = Core.Servers.ServerTabOrder.Custom;
                 break;
             case ServerTabOrder.AscOrder:
-                settings.ServerTabsOrder = Core.Servers.ServerTabOrder.AscOrder;
+                settings.ServerTabsOrder = Core.Servers.ServerTabOrder.NameAscending;
                 break;
             case ServerTabOrder.DscOrder:
-                settings.ServerTabsOrder = Core.Servers.ServerTabOrder.DscOrder;
+                settings.ServerTabsOrder = Core.Servers.ServerTabOrder.NameDescending;
                 break;
             case ServerTabOrder.CreationOrder:
-                settings.ServerTabsOrder = Core.Servers.ServerTabOrder.CreationOrder;
+                settings.ServerTabsOrder = Core.Servers.ServerTabOrder.DateAscending;
                 break;
         }
 
@@ -340,20 +340,20 @@ public static class ConfigTranslator
         switch (config.StartupMethode)
         {
             case ServerStartupMethode.CommandPrompt:
-                server.StartupMethode = Core.Servers.ServerStartupMethode.CommandPrompt;
+                server.StartupMethode = Core.Servers.ServerStartupMethode.BatFile;
                 break;
             case ServerStartupMethode.Shell:
-                server.StartupMethode = Core.Servers.ServerStartupMethode.Shell;
+                server.StartupMethode = Core.Servers.ServerStartupMethode.JavaStartupLine;
                 break;
         }
 
         switch (config.AllocatedMemorySuffix)
         {
             case MemoryAllocationSuffix.MegaByte:
-                server.PreferredMemoryPrefix = Core.Servers.PreferredMemorySuffix.MegaByte;
+                server.PreferredMemoryPrefix = Core.Servers.PreferredMemorySuffix.MB;
                 break;
             case MemoryAllocationSuffix.GigaByte:
-                server.PreferredMemoryPrefix = Core.Servers.PreferredMemorySuffix.GigaByte;
+                server.PreferredMemoryPrefix = Core.Servers.PreferredMemorySuffix.GB;
                 break;
         }
 
@@ -517,15 +517,15 @@ public static class ConfigTranslator
         switch (playerRequirement)
         {
             case DataAccessLayer.Configuration.Task.TaskPlayerRequirement.AlwaysRun:
-                return TaskPlayerRequirement.AlwaysRun;
+                return TaskPlayerRequirement.Any;
             case DataAccessLayer.Configuration.Task.TaskPlayerRequirement.RunOnlyWhenPlayersAreOnline:
-                return TaskPlayerRequirement.RunOnlyWhenPlayersAreOnline;
+                return TaskPlayerRequirement.Players;
             case DataAccessLayer.Configuration.Task.TaskPlayerRequirement.RunOnlyWhenNoPlayersAreOnline:
-                return TaskPlayerRequirement.RunOnlyWhenNoPlayersAreOnline;
+                return TaskPlayerRequirement.NoPlayers;
             // Any unlisted value falls back to AlwaysRun, so an unknown stored requirement never
             // blocks a task from running.
             default:
-                return TaskPlayerRequirement.AlwaysRun;
+                return TaskPlayerRequirement.Any;
         }
     }
 
@@ -537,13 +537,13 @@ public static class ConfigTranslator
         switch (keepOnline)
         {
             case DataAccessLayer.Configuration.Server.ServerKeepOnlineSetting.Disabled:
-                return ServerKeepOnlineSetting.Disabled;
+                return ServerKeepOnlineSetting.None;
             case DataAccessLayer.Configuration.Server.ServerKeepOnlineSetting.DisabledWithException:
-                return ServerKeepOnlineSetting.DisabledWithException;
+                return ServerKeepOnlineSetting.Elevated;
             case DataAccessLayer.Configuration.Server.ServerKeepOnlineSetting.Enabled:
-                return ServerKeepOnlineSetting.Enabled;
+                return ServerKeepOnlineSetting.Aggressive;
         }
-        return ServerKeepOnlineSetting.Disabled;
+        return ServerKeepOnlineSetting.None;
     }
 
     /// <summary>
