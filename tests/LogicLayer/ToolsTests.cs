@@ -1,0 +1,165 @@
+using Core;
+using Core.Backup;
+using Core.Configuration;
+using Core.ServerAssets.Plugin;
+using Core.ServerAssets.ServerObjects;
+using LogicLayer;
+using System.IO.Compression;
+using Xunit;
+
+namespace Tests;
+
+[Collection("Globals")]
+public class ToolsTests
+{
+    private readonly Mcss _mcss;
+
+    public ToolsTests()
+    {
+        ProgramFolder.Reset();
+        _mcss = new Mcss();
+    }
+
+    [Fact]
+    public void BackupsZipTheServerWithoutBlacklistedFilesKeepHistoryAndPruneOldZips()
+    {
+        var server = ProgramFolder.CreateServer(_mcss.ServerManager, "alpha", GameServerFolder.FreePort());
+        Directory.CreateDirectory(Path.Combine(server.Path, "world", "region"));
+        File.WriteAllText(Path.Combine(server.Path, "world", "region", "r.0.0.mca"), "chunk");
+        Directory.CreateDirectory(Path.Combine(server.Path, "logs"));
+        File.WriteAllText(Path.Combine(server.Path, "logs", "latest.log"), "log");
+        File.WriteAllText(Path.Combine(server.Path, "secret.txt"), "secret");
+        Globals.McssSettings.DeleteOldBackupsThreshold = 2;
+        var profile = new BackupProfile
+        {
+            Name = "daily",
+            Destination = Path.Combine(Globals.PathBackups, "daily"),
+            FolderBlacklist = { "logs" },
+            FileBlacklist = { "secret.txt" },
+            DeleteOldBackups = true
+        };
+        var backups = _mcss.ServerManager.BackupManager;
+        var completed = new SemaphoreSlim(0);
+        BackupHistoryItem last = null;
+        backups.BackupCompleted += (_, _, history) => { last = history; completed.Release(); };
+        backups.AddNew(profile, server.Guid);
+
+        for (int i = 0; i < 3; i++)
+        {
+            backups.RunBackup(profile.Identifier, server.Guid);
+            Assert.True(completed.Wait(20000));
+            Assert.Equal(BackupStatus.Completed, last.JobReport.Status);
+            Thread.Sleep(1100);
+        }
+
+        using (var zip = ZipFile.OpenRead(last.JobReport.PathToDestinationFile))
+        {
+            var entries = zip.Entries.Select(e => e.FullName).ToList();
+            Assert.Contains("world/region/r.0.0.mca", entries);
+            Assert.Contains("vanilla.jar", entries);
+            Assert.DoesNotContain("secret.txt", entries);
+            Assert.DoesNotContain(entries, e => e.StartsWith("logs/"));
+        }
+
+        Assert.Equal(3, server.BackupHistory.Count);
+        Assert.Equal(BackupStatus.Completed, profile.LastStatus);
+        Assert.Equal(2, Directory.GetFiles(profile.Destination, "*.zip").Length);
+    }
+
+    [Fact]
+    public void BackupHistoryDropsTheEntryCompletedFirst()
+    {
+        var server = ProgramFolder.CreateServer(_mcss.ServerManager, "alpha", GameServerFolder.FreePort());
+        var first = AddHistory(server, new DateTime(2020, 1, 1));
+        for (int day = 2; day <= 14; day++)
+            AddHistory(server, new DateTime(2020, 1, day));
+        var oldest = AddHistory(server, new DateTime(2019, 1, 1));
+
+        var profile = new BackupProfile { Name = "b", Destination = Path.Combine(Globals.PathBackups, "b") };
+        var completed = new ManualResetEventSlim();
+        _mcss.ServerManager.BackupManager.BackupCompleted += (_, _, _) => completed.Set();
+        _mcss.ServerManager.BackupManager.AddNew(profile, server.Guid);
+        _mcss.ServerManager.BackupManager.RunBackup(profile, server.Guid);
+        Assert.True(completed.Wait(20000));
+
+        Assert.Equal(15, server.BackupHistory.Count);
+        Assert.DoesNotContain(oldest.Id, server.BackupHistory.Keys);
+        Assert.Contains(first.Id, server.BackupHistory.Keys);
+    }
+
+    [Fact]
+    public void OpsAndWhitelistFilesAreWrittenAndRead()
+    {
+        var server = ProgramFolder.CreateServer(_mcss.ServerManager, "alpha", GameServerFolder.FreePort());
+        var moderation = new ModerationToolbox(server.Path);
+        Assert.True(moderation.SaveFile(new[] { new OppedPlayer { Name = "Steve", Uuid = new Player("Steve").Uuid } }, ConfigFile.Ops, false));
+        Assert.True(moderation.SaveFile(new[] { new WhitelistedPlayer { Name = "Alex" } }, ConfigFile.WhitelistedPlayers, false));
+
+        Assert.Contains("\"name\": \"Steve\"", File.ReadAllText(Path.Combine(server.Path, "ops.json")));
+        var ops = moderation.GetObjectsFromConfigFile(ConfigFile.Ops, false).Cast<OppedPlayer>().Single();
+        Assert.Equal(("Steve", 4), (ops.Name, ops.Level));
+        Assert.Equal("Alex", moderation.GetObjectsFromConfigFile(ConfigFile.WhitelistedPlayers, false).Cast<WhitelistedPlayer>().Single().Name);
+        Assert.Empty(moderation.GetObjectsFromConfigFile(ConfigFile.BannedIps, false));
+    }
+
+    [Fact]
+    public void PluginsAreListedFromTheirPluginYmlDisabledEnabledAndDeleted()
+    {
+        string plugins = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(plugins);
+        string jar = Path.Combine(plugins, "greeter.jar");
+        using (var zip = ZipFile.Open(jar, ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(zip.CreateEntry("plugin.yml").Open()))
+            writer.Write("name: Greeter\nversion: 1.2\nmain: a.b.Greeter\napi-version: '1.20'\nsoftdepend: [Vault]\ncommands:\n  greet:\n    description: Greets\n");
+
+        var manager = new PluginManager();
+        var found = new List<PluginInfo>();
+        var loaded = new ManualResetEventSlim();
+        manager.PluginFound += e => found.Add(e.PluginInfo);
+        manager.PluginLoadComplete += _ => loaded.Set();
+        manager.LoadPluginsAsync(plugins, Guid.NewGuid());
+        Assert.True(loaded.Wait(20000));
+        var plugin = found.Single();
+        Assert.Equal(("Greeter", "1.2", "1.20", true), (plugin.Name, plugin.Version, plugin.ApiVersion, plugin.IsEnabled));
+        Assert.Equal("Greets", plugin.Commands["greet"].Description);
+        Assert.Equal(new[] { "Vault" }, plugin.SoftDependencies);
+
+        var toggled = new SemaphoreSlim(0);
+        PluginToggleResult result = null;
+        manager.PluginStatusChanged += e => { result = e.PluginToggleResult; toggled.Release(); };
+        manager.DisablePluginAsync(jar, Guid.NewGuid());
+        Assert.True(toggled.Wait(20000));
+        Assert.False(File.Exists(jar));
+        Assert.False(result.IsEnabled);
+
+        manager.EnablePluginAsync(result.FileLocation, Guid.NewGuid());
+        Assert.True(toggled.Wait(20000));
+        Assert.True(File.Exists(jar));
+
+        var removed = new ManualResetEventSlim();
+        manager.PluginRemoved += e => { Assert.True(e.WasSuccess); removed.Set(); };
+        manager.DeletePluginAsync(jar, Guid.NewGuid());
+        Assert.True(removed.Wait(20000));
+        Assert.False(File.Exists(jar));
+    }
+
+    [Fact]
+    public void AFoldersFileTreeComesBackAsTreeNodes()
+    {
+        var server = ProgramFolder.CreateServer(_mcss.ServerManager, "alpha", GameServerFolder.FreePort());
+        Directory.CreateDirectory(Path.Combine(server.Path, "world"));
+        File.WriteAllText(Path.Combine(server.Path, "world", "level.dat"), "");
+
+        var tree = new Toolbox().CreateFileNodeStructure(server.Path);
+        var names = tree.Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text).ToList();
+        Assert.Equal(new[] { "world", "eula.txt", "mcss_server_config.json", "server.properties", "vanilla.jar" }, names);
+        Assert.Equal("level.dat", tree.Nodes[0].Nodes[0].Text);
+    }
+
+    private static BackupHistoryItem AddHistory(Core.Servers.IServer server, DateTime completedAt)
+    {
+        var item = new BackupHistoryItem { ProfileName = "old", JobReport = new BackupJobReport { CompletedAt = completedAt } };
+        server.BackupHistory.Add(item.Id, item);
+        return item;
+    }
+}
