@@ -100,7 +100,7 @@ namespace QuaveVik
 					.WithQueryParameter("key")
 					.WithHeader("apiKey")
 					.Authenticator(async (request, key) => Core.Security.Auth.Authenticate(key, out var isAdmin, out var isKeyBased, out var permissions)
-						? new McssApiKeyUser(key, isAdmin, isKeyBased ? BuildPermissionsFullAccess() : permissions)
+						? new RalnotiaApiKeyUser(key, isAdmin, isKeyBased ? BuildPermissionsFullAccess() : permissions)
 						: null
 				);
 

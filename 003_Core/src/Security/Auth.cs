@@ -300,11 +300,12 @@ namespace Core.Security
         }
 
         /// <summary>
-        /// Returns 60 characters, each chosen independently by the cryptographic RNG.
+        /// Returns 60 characters, each chosen independently by the cryptographic RNG. Only ASCII
+        /// characters are used, as Mono can't read a certificate file whose password has others.
         /// </summary>
         public static string GenerateCertificateSecret()
         {
-            const string allowedChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789&é'(§è!çà)-/*-+^$ùµ=:;,?./+%£*¨_";
+            const string allowedChars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789&'(!)-/*-+^$=:;,?./+%*_";
             return new string(Enumerable.Repeat(allowedChars, 60)
               .Select(s => s[GetInt32(s.Length)]).ToArray());
         }

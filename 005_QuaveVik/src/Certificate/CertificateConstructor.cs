@@ -40,7 +40,7 @@ namespace QuaveVik.Certificate
                 }.Build();
 
                 // Export it with the private key.
-                var newCert = endpoint.Export(X509ContentType.Pfx, Globals.RalnotiaSettings.CertificateSecret);
+                var newCert = endpoint.Export(X509ContentType.Pfx, Globals.McssSettings.CertificateSecret);
 
                 // Save it to disk
                 // Make into file.

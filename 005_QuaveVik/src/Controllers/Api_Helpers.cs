@@ -18,6 +18,7 @@ using QuaveVik.Logic;
 using QuaveVik.Params;
 using QuaveVik.Payloads;
 using QuaveVik.Payloads.Server.Details;
+using ServerDetails = QuaveVik.Payloads.Server.Details.ServerDetails;
 
 namespace QuaveVik.Controllers;
 
@@ -96,7 +97,7 @@ public static class ApiHelperMethodes
         }
 
         // Console permission skips the command filter entirely.
-        if (plc.Value.Value.HasPermission(ServerPermission.CanUseConsole))
+        if (plc.Value.Value.HasPermission(ServerPermission.UseConsole))
         {
             return true;
         }
@@ -128,10 +129,10 @@ public static class ApiHelperMethodes
     public static bool IsPanelUser(IRequest request, out Guid userId)
     {
         string? requestKey = request.GetUser<RalnotiaApiKeyUser>()?.Key;
-        userId = Core.Globals.RalnotiaSettings.TempApiKeys.FirstOrDefault(u => u.Key == requestKey)?.BelongsToUserId ??
+        userId = Core.Globals.McssSettings.TempApiKeys.FirstOrDefault(u => u.Key == requestKey)?.BelongsToUserId ??
                  Guid.Empty;
 
-        return Core.Globals.RalnotiaSettings.TempApiKeys.Any(u => u.Key == requestKey);
+        return Core.Globals.McssSettings.TempApiKeys.Any(u => u.Key == requestKey);
     }
 
     /// <summary>
@@ -147,7 +148,7 @@ public static class ApiHelperMethodes
 
         string? requestKey = request.GetUser<RalnotiaApiKeyUser>()?.Key;
 
-        var userIdFromKey = Core.Globals.RalnotiaSettings.TempApiKeys.FirstOrDefault(u => u.Key == requestKey)?.BelongsToUserId ?? Guid.Empty;
+        var userIdFromKey = Core.Globals.McssSettings.TempApiKeys.FirstOrDefault(u => u.Key == requestKey)?.BelongsToUserId ?? Guid.Empty;
         return userIdFromKey.Equals(userId);
     }
 
@@ -158,9 +159,9 @@ public static class ApiHelperMethodes
     public static string GetUsername(IRequest request)
     {
         string? requestKey = request.GetUser<RalnotiaApiKeyUser>()?.DisplayName;
-        var userId = Core.Globals.RalnotiaSettings.TempApiKeys.FirstOrDefault(u => u.Key == requestKey)?.BelongsToUserId ?? Guid.Empty;
+        var userId = Core.Globals.McssSettings.TempApiKeys.FirstOrDefault(u => u.Key == requestKey)?.BelongsToUserId ?? Guid.Empty;
 
-        return Core.Globals.RalnotiaSettings.WebApiUsers.Where(u => u.Identifier == userId).FirstOrDefault().Username ?? "";
+        return Core.Globals.McssSettings.WebApiUsers.Where(u => u.Identifier == userId).FirstOrDefault().Username ?? "";
     }
 
     /// <summary>
@@ -319,7 +320,7 @@ public static class ApiHelperMethodes
                     FolderName = s.FolderName,
                     Type = s.ServerType.DisplayName,
                     CreationDate = s.CreationDate,
-                    IsSetToAutoStart = s.AutoStartWithRalnotia,
+                    IsSetToAutoStart = s.AutoStartWithMcss,
                     ForceSaveOnStop = s.ForceSaveOnStop,
                     KeepOnline = s.KeepOnline,
                     JavaAllocatedMemory = s.AllocatedMemoryInMegabytes,
@@ -375,7 +376,7 @@ public static class ApiHelperMethodes
                     FolderName = s.FolderName,
                     Type = s.ServerType.DisplayName,
                     CreationDate = s.CreationDate,
-                    IsSetToAutoStart = s.AutoStartWithRalnotia,
+                    IsSetToAutoStart = s.AutoStartWithMcss,
                     ForceSaveOnStop = s.ForceSaveOnStop,
                     KeepOnline = s.KeepOnline,
                     JavaAllocatedMemory = s.AllocatedMemoryInMegabytes,
@@ -442,7 +443,7 @@ public static class ApiHelperMethodesV1
                     FolderName = s.FolderName,
                     Type = s.ServerType.DisplayName,
                     CreationDate = s.CreationDate,
-                    IsSetToAutoStart = s.AutoStartWithRalnotia,
+                    IsSetToAutoStart = s.AutoStartWithMcss,
                     ForceSaveOnStop = s.ForceSaveOnStop,
                     KeepOnline = s.KeepOnline,
                     JavaAllocatedMemory = s.AllocatedMemoryInMegabytes,
@@ -494,7 +495,7 @@ public static class ApiHelperMethodesV1
                     FolderName = s.FolderName,
                     Type = s.ServerType.DisplayName,
                     CreationDate = s.CreationDate,
-                    IsSetToAutoStart = s.AutoStartWithRalnotia,
+                    IsSetToAutoStart = s.AutoStartWithMcss,
                     ForceSaveOnStop = s.ForceSaveOnStop,
                     KeepOnline = s.KeepOnline,
                     JavaAllocatedMemory = s.AllocatedMemoryInMegabytes,

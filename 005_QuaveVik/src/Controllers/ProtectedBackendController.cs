@@ -29,9 +29,9 @@ namespace QuaveVik.Controllers
     /// </summary>
     public class ProtectedBackendController
     {
-        private Ralnotia _logic;
+        private Mcss _logic;
 
-        public ProtectedBackendController(Ralnotia logic)
+        public ProtectedBackendController(Mcss logic)
         {
             _logic = logic;
         }

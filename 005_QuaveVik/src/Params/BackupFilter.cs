@@ -1,3 +1,6 @@
+using Core.Games;
+using Core.Security;
+
 namespace QuaveVik.Params
 {
 	/// <summary>
@@ -5,8 +8,11 @@ namespace QuaveVik.Params
 	/// </summary>
 	public enum BackupFilter
 	{
-		Full,
-		Limited
+		/// <summary>
+		/// Zero, so an unset filter is None. WithoutHistory is 1.
+		/// </summary>
+		None = 0,
+		WithoutHistory,
 	}
 
 	public static class BackupFilterExtensions

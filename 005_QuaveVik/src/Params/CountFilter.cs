@@ -1,3 +1,5 @@
+using Core.Games;
+
 namespace QuaveVik.Params
 {
 	/// <summary>
@@ -5,8 +7,14 @@ namespace QuaveVik.Params
 	/// </summary>
 	public enum CountFilter
 	{
-		ServerCount,
-		RunningServerCount,
+		/// <summary>
+		/// Zero, so an unset filter is None. Online is 1 and ByServerType 3; reordering shifts
+		/// these.
+		/// </summary>
+		None = 0,
+		Online,
+		Offline,
+		ByServerType,
 	}
 
 	public static class CountFilterExtensions

@@ -1,3 +1,5 @@
+using Core.Games;
+
 namespace QuaveVik.Params
 {
 	/// <summary>
@@ -5,9 +7,12 @@ namespace QuaveVik.Params
 	/// </summary>
 	public enum DetailsFilter
 	{
-		Full,
+		/// <summary>
+		/// Zero, so an unset filter is None. Minimal is 1 and Status 2.
+		/// </summary>
+		None = 0,
 		Minimal,
-		StatusOnly
+		Status,
 	}
 
 	public static class DetailsFilterExtensions

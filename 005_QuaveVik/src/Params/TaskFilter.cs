@@ -1,3 +1,6 @@
+using Core.Games;
+using Core.WebApi;
+
 namespace QuaveVik.Params
 {
 	/// <summary>
@@ -5,8 +8,13 @@ namespace QuaveVik.Params
 	/// </summary>
 	public enum TaskFilter
 	{
-		Full,
-		Limited
+		/// <summary>
+		/// Zero, so an unset filter is None. FixedTime is 1 and Timeless 3.
+		/// </summary>
+		None = 0,
+		FixedTime,
+		Interval,
+		Timeless,
 	}
 
 	public static class TaskFilterExtensions

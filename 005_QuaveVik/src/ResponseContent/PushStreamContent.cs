@@ -20,7 +20,7 @@ namespace QuaveVik.ResponseContent
 		/// </summary>
 		public ulong? Length => null;
 
-		public ValueTask<ulong?> CalculateChecksumAsync() => ValueTask.FromResult<ulong?>(null);
+		public ValueTask<ulong?> CalculateChecksumAsync() => new ValueTask<ulong?>((ulong?)null);
 
 		public async ValueTask WriteAsync(Stream target, uint bufferSize)
 		{
