@@ -110,12 +110,7 @@ public static class ConfigConstructor
                     AmountOfConsoleLines = u.PanelSettings.AmountOfConsoleLines,
                     ConsoleRefreshRate = u.PanelSettings.ConsoleRefreshRate,
                     ServerRefreshRate = u.PanelSettings.ServerRefreshRate,
-                    PanelTheme = u.PanelSettings.PanelTheme switch
-                    {
-                        Core.WebApi.PanelTheme.Brands => ConfigPanelTheme.Brands,
-                        Core.WebApi.PanelTheme.Gruvbox => ConfigPanelTheme.Gruvbox,
-                        _ => ConfigPanelTheme.Neon
-                    },
+                    PanelTheme = ConvertPanelTheme(u.PanelSettings.PanelTheme),
                     EnableAutomaticConsoleScrolling = u.PanelSettings.EnableAutomaticConsoleScrolling,
                     EnableConsoleChatMode = u.PanelSettings.EnableConsoleChatMode,
                     EnableDebugging = u.PanelSettings.EnableDebugging,
@@ -199,17 +194,35 @@ public static class ConfigConstructor
                 {
                     Guid = t.TaskId,
                     Enabled = t.Enabled,
-                    PlayerRequirement = t.PlayerRequirement switch
-                    {
-                        Core.Scheduling.TaskPlayerRequirement.Players => ConfigPlayerRequirement.RunOnlyWhenPlayersAreOnline,
-                        Core.Scheduling.TaskPlayerRequirement.NoPlayers => ConfigPlayerRequirement.RunOnlyWhenNoPlayersAreOnline,
-                        _ => ConfigPlayerRequirement.AlwaysRun
-                    },
+                    PlayerRequirement = ConvertPlayerRequirement(t.PlayerRequirement),
                     Name = t.Name,
                     Timing = ConvertTiming(t.Timing),
                     Job = ConvertJob(t.Job)
                 }).ToList()
             }
+        };
+    }
+
+    public static ConfigPlayerRequirement ConvertPlayerRequirement(Core.Scheduling.TaskPlayerRequirement requirement)
+    {
+        return requirement switch
+        {
+            Core.Scheduling.TaskPlayerRequirement.Players => ConfigPlayerRequirement.RunOnlyWhenPlayersAreOnline,
+            Core.Scheduling.TaskPlayerRequirement.NoPlayers => ConfigPlayerRequirement.RunOnlyWhenNoPlayersAreOnline,
+            _ => ConfigPlayerRequirement.AlwaysRun
+        };
+    }
+
+    /// <summary>
+    /// The stored themes have no System; it is stored as Neon, the theme an unknown one loads as.
+    /// </summary>
+    public static ConfigPanelTheme ConvertPanelTheme(Core.WebApi.PanelTheme theme)
+    {
+        return theme switch
+        {
+            Core.WebApi.PanelTheme.Brands => ConfigPanelTheme.Brands,
+            Core.WebApi.PanelTheme.Gruvbox => ConfigPanelTheme.Gruvbox,
+            _ => ConfigPanelTheme.Neon
         };
     }
 
@@ -249,7 +262,7 @@ public static class ConfigConstructor
         };
     }
 
-    private static IDictionary<Guid, ConfigPermissions> ConvertCatalog(IDictionary<Guid, Core.WebApi.ServerPermissions> catalog)
+    public static IDictionary<Guid, ConfigPermissions> ConvertCatalog(IDictionary<Guid, Core.WebApi.ServerPermissions> catalog)
     {
         return (catalog ?? new Dictionary<Guid, Core.WebApi.ServerPermissions>()).ToDictionary(p => p.Key, p => new ConfigPermissions
         {
