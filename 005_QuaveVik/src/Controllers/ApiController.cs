@@ -145,7 +145,7 @@ public class ApiController
         var body = ReadBody<MassExecuteAction>(request);
         if (body?.ServerIds == null || body.Action == ServerAction.InvalidOrEmpty || !Enum.IsDefined(typeof(ServerAction), body.Action))
             return InvalidBody(request);
-        return ForEachServer(request, body.ServerIds, ServerPermission.UseServerActions, server => RunAction(server, body.Action));
+        return ForEachServer(request, body.ServerIds, ServerPermission.UseServerActions, server => RunAction(Servers, server, body.Action));
     }
 
     [ResourceMethod(RequestMethod.Post, "servers/execute/command")]
@@ -787,7 +787,7 @@ public class ApiController
         if (body == null || body.Action == ServerAction.InvalidOrEmpty || !Enum.IsDefined(typeof(ServerAction), body.Action))
             return InvalidBody(request);
 
-        var result = RunAction(server, body.Action);
+        var result = RunAction(servers, server, body.Action);
         return ApiHelperMethodes.Respond(request, result.Key, result.Value);
     }
 
@@ -806,24 +806,15 @@ public class ApiController
         return ApiHelperMethodes.Respond(request, ResponseStatus.OK);
     }
 
-    private static KeyValuePair<ResponseStatus, string> RunAction(IServer server, ServerAction action)
+    private static KeyValuePair<ResponseStatus, string> RunAction(ServerManager servers, IServer server, ServerAction action)
     {
-        switch (action)
+        servers.RunAction(new[] { server.Guid }, action switch
         {
-            case ServerAction.Start:
-                server.Start();
-                break;
-            case ServerAction.Stop:
-                server.Stop();
-                break;
-            case ServerAction.Kill:
-                server.Kill();
-                break;
-            case ServerAction.Restart:
-                server.Restart();
-                break;
-        }
-
+            ServerAction.Start => ServerGroupAction.Start,
+            ServerAction.Stop => ServerGroupAction.Stop,
+            ServerAction.Kill => ServerGroupAction.Kill,
+            _ => ServerGroupAction.Restart
+        });
         return new(ResponseStatus.OK, $"{action} requested");
     }
 
