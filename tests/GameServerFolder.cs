@@ -27,6 +27,20 @@ public sealed class GameServerFolder : IDisposable
         return new VanillaServer(Path, ServerType.DefaultServerType, new PlayerManager()) { ServerPort = Port };
     }
 
+    /// <summary>
+    /// Puts the java.exe and cmd.exe stand-ins (stubs/bin) first on this process's PATH.
+    /// </summary>
+    public static void PutStandInsOnPath()
+    {
+        var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+        while (!Directory.Exists(System.IO.Path.Combine(folder.FullName, "stubs", "bin")))
+            folder = folder.Parent;
+        string bin = System.IO.Path.Combine(folder.FullName, "stubs", "bin");
+        string path = Environment.GetEnvironmentVariable("PATH");
+        if (!path.StartsWith(bin))
+            Environment.SetEnvironmentVariable("PATH", bin + System.IO.Path.PathSeparator + path);
+    }
+
     public static int FreePort()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -64,4 +64,21 @@ public class ServerTests
         Assert.Equal(ServerStatus.Offline, server.Status);
         Assert.Equal(2, starts);
     }
+
+    [Fact]
+    public void ABatFileServerStartsThroughCmdAndStops()
+    {
+        GameServerFolder.PutStandInsOnPath();
+        using var folder = new GameServerFolder("server.jar");
+        File.WriteAllText(Path.Combine(folder.Path, "run.bat"), "@echo off\r\nset JAVA_MCSS=\"java\"\r\n%JAVA_MCSS% -Xmx512M -jar server.jar nogui %*\r\npause\r\n");
+        var server = folder.CreateVanillaServer();
+        server.StartupMethode = ServerStartupMethode.BatFile;
+        server.StartupBatFilename = "run.bat";
+
+        server.Start();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
+        server.Stop();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Offline);
+        Assert.Contains(server.Console.Lines, l => l.Contains("Stopping the server"));
+    }
 }
