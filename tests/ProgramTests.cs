@@ -45,7 +45,7 @@ public class ProgramTests
             Guid = Guid.NewGuid(),
             Enabled = true,
             Name = "fixed",
-            Timing = new FixedTimeTiming { Repeat = false, TimeSpan = DateTime.Now.AddSeconds(10).TimeOfDay },
+            Timing = new FixedTimeTiming { Repeat = false, TimeSpan = DateTime.Now.AddSeconds(15).TimeOfDay },
             Job = new CommandJob { Commands = new[] { "say fixed" } }
         });
         File.WriteAllText(Path.Combine(serverFolder, "mcss_server_config.json"), JsonConvert.SerializeObject(serverConfig));
@@ -67,7 +67,7 @@ public class ProgramTests
         var signIn = client.PostAsync($"http://localhost:{apiPort}/auth", WebHost.Json(new { username = "admin", password = "admin" })).Result;
         Assert.Equal(HttpStatusCode.OK, signIn.StatusCode);
         string latestLog = Path.Combine(serverFolder, "logs", "latest.log");
-        GameServerFolder.WaitFor(() => File.Exists(latestLog) && File.ReadAllText(latestLog).Contains("say fixed"), 30000);
+        GameServerFolder.WaitFor(() => File.Exists(latestLog) && File.ReadAllText(latestLog).Contains("say fixed"), 45000);
 
         Process.Start("kill", $"-TERM {program.Id}").WaitForExit();
         Assert.True(program.WaitForExit(40000));

@@ -457,6 +457,7 @@ namespace Core
             {
                 Path = newPath;
                 PathConfig = $@"{newPath}\mcss_server_config.json";
+                ServerProcess.SetWorkingDirectory(newPath);
             }
         }
 

@@ -79,6 +79,9 @@ public class ServerManagerTests
         Servers.UpdatePath(server.Guid, "alpha", "beta");
         Assert.True(Directory.Exists(Path.Combine(Globals.PathInstances, "beta")));
         Assert.Equal(Path.Combine(Globals.PathInstances, "beta"), server.Path);
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gameserver.jar"), Path.Combine(server.Path, "vanilla.jar"), true);
+        server.Start();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
 
         var deleted = new ManualResetEventSlim();
         Servers.ServerDeleted += _ => deleted.Set();

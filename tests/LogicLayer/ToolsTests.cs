@@ -156,6 +156,22 @@ public class ToolsTests
         Assert.Equal("level.dat", tree.Nodes[0].Nodes[0].Text);
     }
 
+    [Fact]
+    public void AModLoaderInstallerRunsInTheServerFolderAndItsBatFileNamesTheServerJar()
+    {
+        var server = ProgramFolder.CreateServer(_mcss.ServerManager, "modded", GameServerFolder.FreePort());
+        var toolbox = new Toolbox();
+        var finished = new ManualResetEventSlim();
+        bool succeeded = false;
+        toolbox.ServerJarInstallerCompleted += success => { succeeded = success; finished.Set(); };
+
+        toolbox.RunServerJarInstaller(server.Details(), "vanilla.jar", Core.ServerAssets.Installer.JarInstaller.Forge);
+        Assert.True(finished.Wait(20000));
+        Assert.True(succeeded);
+        server.StartupBatFilename = "run.bat";
+        Assert.True(_mcss.ServerManager.ValidateBatFile(server));
+    }
+
     private static BackupHistoryItem AddHistory(Core.Servers.IServer server, DateTime completedAt)
     {
         var item = new BackupHistoryItem { ProfileName = "old", JobReport = new BackupJobReport { CompletedAt = completedAt } };

@@ -33,11 +33,18 @@ public class ServerProcess
             RedirectStandardError = true,
             RedirectStandardInput = true,
             CreateNoWindow = true,
-            WindowStyle = ProcessWindowStyle.Hidden,
-            // Process start doesn't map '\' separators on other systems, so they are turned into
-            // the system's own here.
-            WorkingDirectory = pathServer.Replace('\\', System.IO.Path.DirectorySeparatorChar)
+            WindowStyle = ProcessWindowStyle.Hidden
         };
+        SetWorkingDirectory(pathServer);
+    }
+
+    /// <summary>
+    /// The folder the next start runs in. Process start doesn't map '\' separators on other
+    /// systems, so they are turned into the system's own here.
+    /// </summary>
+    internal void SetWorkingDirectory(string pathServer)
+    {
+        _psi.WorkingDirectory = pathServer.Replace('\\', System.IO.Path.DirectorySeparatorChar);
     }
 
     /// <summary>
