@@ -41,13 +41,27 @@ public sealed class GameServerFolder : IDisposable
             Environment.SetEnvironmentVariable("PATH", bin + System.IO.Path.PathSeparator + path);
     }
 
+    /// <summary>
+    /// A free port below the range the system hands out to outgoing connections, so no client
+    /// socket of another test takes it before the server binds it.
+    /// </summary>
     public static int FreePort()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
+        var random = new Random(Guid.NewGuid().GetHashCode());
+        while (true)
+        {
+            int port = random.Next(20000, 32000);
+            try
+            {
+                var listener = new TcpListener(IPAddress.Any, port);
+                listener.Start();
+                listener.Stop();
+                return port;
+            }
+            catch (SocketException)
+            {
+            }
+        }
     }
 
     public static void WaitFor(Func<bool> condition, int timeoutMs = 20000)
