@@ -55,9 +55,9 @@ namespace DataAccessLayer
 
         public void WriteToIpCache(string ip) => FileSystemHelper.SaveFile(FileIpCache, ip);
 
-        public void ClearUpdateCache() => File.Delete(Globals.FileCacheUpdates);
+        public void ClearUpdateCache() => DeleteIfPresent(Globals.FileCacheUpdates);
 
-        public void ClearIpCache() => File.Delete(FileIpCache);
+        public void ClearIpCache() => DeleteIfPresent(FileIpCache);
 
         public void ClearPlayerHeadsCache()
         {
@@ -65,9 +65,15 @@ namespace DataAccessLayer
                 Directory.Delete(Globals.PathPlayerHeadsCache, true);
         }
 
-        public void ClearPlayersCache() => File.Delete(FilePlayersCache);
+        public void ClearPlayersCache() => DeleteIfPresent(FilePlayersCache);
 
         public bool DoesFileExists(string filePath) => File.Exists(filePath);
+
+        private static void DeleteIfPresent(string path)
+        {
+            if (File.Exists(path))
+                File.Delete(path);
+        }
 
         internal static string PathToPlayerHead(string usernameOrUuid) => Path.Combine(Globals.PathPlayerHeadsCache, usernameOrUuid + ".png");
 
