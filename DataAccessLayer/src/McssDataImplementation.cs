@@ -114,10 +114,7 @@ namespace DataAccessLayer
                 if (File.Exists(target))
                     continue;
 
-                FileSystemHelper.CreateDirectoryIfMissing(Globals.PathScintillaDllFiles);
-                using var resource = assembly.GetManifestResourceStream(name);
-                using var file = File.Create(target);
-                resource.CopyTo(file);
+                CopyResource(assembly, name, target);
             }
         }
 
@@ -187,10 +184,7 @@ namespace DataAccessLayer
             foreach (var name in assembly.GetManifestResourceNames().Where(n => n.StartsWith("Panel/")))
             {
                 string target = Path.Combine(Globals.PathPanelFiles, name.Substring("Panel/".Length));
-                FileSystemHelper.CreateDirectoryIfMissing(Path.GetDirectoryName(target));
-                using var resource = assembly.GetManifestResourceStream(name);
-                using var file = File.Create(target);
-                resource.CopyTo(file);
+                CopyResource(assembly, name, target);
             }
         }
 
@@ -232,6 +226,14 @@ namespace DataAccessLayer
         public bool IsValidFileName(string fileName)
         {
             return !string.IsNullOrWhiteSpace(fileName) && fileName.IndexOfAny(Path.GetInvalidFileNameChars().Concat(new[] { '\\', ':', '*', '?', '"', '<', '>', '|' }).ToArray()) < 0;
+        }
+
+        private static void CopyResource(Assembly assembly, string name, string target)
+        {
+            FileSystemHelper.CreateDirectoryIfMissing(Path.GetDirectoryName(target));
+            using var resource = assembly.GetManifestResourceStream(name);
+            using var file = File.Create(target);
+            resource.CopyTo(file);
         }
 
         private static T ReadJsonOrDefault<T>(string path) where T : class

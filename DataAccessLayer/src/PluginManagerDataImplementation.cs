@@ -1,7 +1,7 @@
 using Core.ServerAssets.Plugin;
 using Core.ServerAssets.Plugin.ConfigYml;
 using Logging;
-using System.IO.Compression;
+using DataAccessLayer.Utils;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;
 
@@ -107,14 +107,10 @@ namespace DataAccessLayer
         /// </summary>
         private static PluginYml ReadPluginYml(string pathToJar)
         {
+            string yml = FileSystemHelper.ReadJarEntry(pathToJar, "plugin.yml");
             try
             {
-                using var jar = ZipFile.OpenRead(pathToJar);
-                var entry = jar.GetEntry("plugin.yml");
-                if (entry == null)
-                    return new PluginYml();
-                using var reader = new StreamReader(entry.Open());
-                return Yaml.Deserialize<PluginYml>(reader) ?? new PluginYml();
+                return yml == null ? new PluginYml() : Yaml.Deserialize<PluginYml>(yml) ?? new PluginYml();
             }
             catch (Exception ex)
             {

@@ -5,7 +5,6 @@ using Core.Servers;
 using DataAccessLayer.Configuration.Server;
 using DataAccessLayer.Utils;
 using Logging;
-using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -199,7 +198,7 @@ namespace DataAccessLayer
             }
         }
 
-        public string ReadMetaInfManifest(string pathToJar) => ReadJarEntry(pathToJar, "META-INF/MANIFEST.MF");
+        public string ReadMetaInfManifest(string pathToJar) => FileSystemHelper.ReadJarEntry(pathToJar, "META-INF/MANIFEST.MF");
 
         public string CombinePath(string pathToBaseFolder, string relativeLocation) => FileSystemHelper.CombineRelative(pathToBaseFolder, relativeLocation);
 
@@ -303,7 +302,7 @@ namespace DataAccessLayer
         {
             try
             {
-                string versionJson = ReadJarEntry(pathToServerFile, "version.json");
+                string versionJson = FileSystemHelper.ReadJarEntry(pathToServerFile, "version.json");
                 if (versionJson != null)
                     return (string)JObject.Parse(versionJson)["id"] ?? "";
 
@@ -317,22 +316,5 @@ namespace DataAccessLayer
         }
 
         private static string PathToServerProperties(string serverPath) => Path.Combine(serverPath, "server.properties");
-
-        private static string ReadJarEntry(string pathToJar, string entryName)
-        {
-            try
-            {
-                using var jar = ZipFile.OpenRead(pathToJar);
-                var entry = jar.GetEntry(entryName);
-                if (entry == null)
-                    return null;
-                using var reader = new StreamReader(entry.Open());
-                return reader.ReadToEnd();
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-        }
     }
 }

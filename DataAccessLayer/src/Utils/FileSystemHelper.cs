@@ -1,5 +1,6 @@
 using Logging;
 using Newtonsoft.Json;
+using System.IO.Compression;
 using System.Windows.Forms;
 
 namespace DataAccessLayer.Utils
@@ -158,6 +159,26 @@ namespace DataAccessLayer.Utils
             foreach (var file in directory.GetFiles().OrderBy(f => f.Name))
                 node.Nodes.Add(new TreeNode(file.Name));
             return node;
+        }
+
+        /// <summary>
+        /// The text of one entry of a jar (zip) file, or null when it has none or can't be read.
+        /// </summary>
+        internal static string ReadJarEntry(string pathToJar, string entryName)
+        {
+            try
+            {
+                using var jar = ZipFile.OpenRead(pathToJar);
+                var entry = jar.GetEntry(entryName);
+                if (entry == null)
+                    return null;
+                using var reader = new StreamReader(entry.Open());
+                return reader.ReadToEnd();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         internal static T ReadJson<T>(string path) where T : class
