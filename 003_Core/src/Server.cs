@@ -80,7 +80,7 @@ namespace Core
         public string Path { get; private set; }
         public string FolderName => Path.Replace(Globals.PathInstances, "").Replace(@"\", "");
         public string PathConfig { get; private set; }
-        public string PathToServerIcon { get; }
+        public string PathToServerIcon { get; private set; }
         public bool WasStoppedForBackup { get; set; }
 
         public int ServerPort { get; set; }
@@ -448,15 +448,17 @@ namespace Core
         }
 
         /// <summary>
-        /// Empty paths are ignored. PathConfig adds its own backslash, so newPath is expected
-        /// without a trailing one; Path keeps newPath exactly as given.
+        /// Empty paths are ignored. As in the constructor, Path gets a trailing backslash and the
+        /// config and icon paths are built from it.
         /// </summary>
         public void UpdatePath(string newPath)
         {
             if (!string.IsNullOrEmpty(newPath))
             {
+                newPath = newPath.EndsWith(@"\") ? newPath : newPath + @"\";
                 Path = newPath;
-                PathConfig = $@"{newPath}\mcss_server_config.json";
+                PathConfig = $"{newPath}mcss_server_config.json";
+                PathToServerIcon = $@"{newPath}server-icon.png";
                 ServerProcess.SetWorkingDirectory(newPath);
             }
         }

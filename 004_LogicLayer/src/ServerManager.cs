@@ -74,18 +74,22 @@ namespace LogicLayer
             //Handling scheduled task queueing on server events.
             ServerStatusChanged += info =>
             {
+                // A deleted server is already gone when the exit of its killed process arrives.
+                var server = GetServer(info.Guid);
+                if (server == null)
+                    return;
                 switch (info.Status)
                 {
                     case ServerStatus.Offline:
                         // Going offline unqueues only the interval tasks; fixed-time tasks stay
                         // queued so they can still fire, for example a scheduled start.
-                        Scheduler.UnqueueTasks(GetServer(info.Guid).ScheduledIntervalTasks.Select(t => t.TaskId));
+                        Scheduler.UnqueueTasks(server.ScheduledIntervalTasks.Select(t => t.TaskId));
                         break;
                     case ServerStatus.Online:
-                        Logger.Info("Queuing tasks for " + GetServer(info.Guid).Name);
+                        Logger.Info("Queuing tasks for " + server.Name);
                         // Interval tasks run only while the server is online, so they are queued
                         // each time it comes Online and dropped again when it goes Offline.
-                        Scheduler.QueueTasks(GetServer(info.Guid).ScheduledIntervalTasks);
+                        Scheduler.QueueTasks(server.ScheduledIntervalTasks);
                         break;
                 }
             };
@@ -444,7 +448,7 @@ namespace LogicLayer
 
         public IServer GetServer(Guid guid)
         {
-            return !_servers.ContainsKey(guid) ? null : _servers[guid];
+            return _servers.TryGetValue(guid, out var server) ? server : null;
         }
 
         public List<Guid> GetListOfServerGuids()

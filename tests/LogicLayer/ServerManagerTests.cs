@@ -64,9 +64,10 @@ public class ServerManagerTests
     }
 
     [Fact]
-    public void AServerIsUpdatedRenamedAndDeleted()
+    public void AServerIsUpdatedRenamedAndDeletedWhileOnline()
     {
         var server = ProgramFolder.CreateServer(Servers, "alpha", GameServerFolder.FreePort());
+        var other = ProgramFolder.CreateServer(Servers, "gamma", GameServerFolder.FreePort());
         string newJar = Path.GetTempFileName();
         File.WriteAllText(newJar, "new build");
         var updated = new ManualResetEventSlim();
@@ -75,19 +76,25 @@ public class ServerManagerTests
         Servers.UpdateServer(server, newJar);
         Assert.True(updated.Wait(20000));
         Assert.Equal("new build", File.ReadAllText(Path.Combine(Globals.PathInstances, "alpha", "vanilla.jar")));
+        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gameserver.jar"), Path.Combine(Globals.PathInstances, "alpha", "vanilla.jar"), true);
 
         Servers.UpdatePath(server.Guid, "alpha", "beta");
-        Assert.True(Directory.Exists(Path.Combine(Globals.PathInstances, "beta")));
-        Assert.Equal(Path.Combine(Globals.PathInstances, "beta"), server.Path);
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gameserver.jar"), Path.Combine(server.Path, "vanilla.jar"), true);
+        string beta = Path.Combine(Globals.PathInstances, "beta");
+        Assert.True(Directory.Exists(beta));
+        Assert.True(Servers.ValidateServerLaunchOptions(server));
+        Assert.True(Servers.SetServerIcon(server.Guid, newJar));
+        Assert.True(Servers.RemoveServerIcon(server.Guid));
+        Assert.False(File.Exists(Path.Combine(beta, "server-icon.png")));
         server.Start();
-        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
+        other.Start();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online && other.Status == ServerStatus.Online);
 
-        var deleted = new ManualResetEventSlim();
-        Servers.ServerDeleted += _ => deleted.Set();
+        var offline = new System.Collections.Concurrent.ConcurrentDictionary<Guid, bool>();
+        Servers.ServerStatusChanged += info => { if (info.Status == ServerStatus.Offline) offline[info.Guid] = true; };
         Servers.DeleteServer(server.Guid);
-        Assert.True(deleted.Wait(20000));
-        Assert.False(Directory.Exists(Path.Combine(Globals.PathInstances, "beta")));
+        Servers.DeleteServer(other.Guid);
+        GameServerFolder.WaitFor(() => offline.Count == 2 && !Servers.Any());
+        Assert.False(Directory.Exists(beta));
     }
 
     [Fact]
