@@ -89,7 +89,8 @@ namespace DataAccessLayer
         }
 
         /// <summary>
-        /// Copies the source folder (or the folder of a source file) into the server's folder.
+        /// Copies the source folder (or the folder of a source file) into the server's folder and
+        /// writes the server's own port into the copied server.properties.
         /// </summary>
         public void CopyServerFiles(Server server, string folderName, string source, IProgress<ProgressEventArgs> progress, IProgress<Server> completed)
         {
@@ -102,6 +103,13 @@ namespace DataAccessLayer
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
                     File.Copy(file, target, true);
                     progress.Report(new ProgressEventArgs("Copied " + file));
+                }
+
+                if (server.ServerType.HasServerProperties && File.Exists(PathToServerProperties(server.Path)))
+                {
+                    var properties = LoadServerProperties(server.Path);
+                    properties.SetServerPort(server.ServerPort.ToString());
+                    SaveServerProperties(properties.ToString(), server.Path);
                 }
 
                 progress.Report(new ProgressEventArgs($"Copied the files of {folderName}."));

@@ -61,6 +61,17 @@ public class ServerManagerTests
         Assert.True(cloned.Wait(20000));
         Assert.True(File.Exists(Path.Combine(Globals.PathInstances, "copy", "vanilla.jar")));
         Assert.Equal(2, Servers.Servers.Count);
+
+        var source = Servers.GetServer(importedDetails.Guid);
+        var copy = Servers.Servers.Single(s => s != source);
+        Assert.Contains($"server-port={copy.ServerPort}", File.ReadAllText(Path.Combine(Globals.PathInstances, "copy", "server.properties")));
+        Assert.Equal(copy.ServerPort, new Mcss().ServerManager.GetServer(copy.Guid).ServerPort);
+        source.Start();
+        copy.Start();
+        GameServerFolder.WaitFor(() => source.Status == ServerStatus.Online && copy.Status == ServerStatus.Online);
+        source.Kill();
+        copy.Kill();
+        GameServerFolder.WaitFor(() => source.Status == ServerStatus.Offline && copy.Status == ServerStatus.Offline);
     }
 
     [Fact]
