@@ -72,29 +72,36 @@ public static class Logger
 
     public static void Info(string message, string origin = "")
     {
-        Entries.Add(new Log(LogLevel.Info, message, origin));
+        lock (Entries)
+            Entries.Add(new Log(LogLevel.Info, message, origin));
     }
 
     public static void Warn(string message, string origin = "")
     {
-        Entries.Add(new Log(LogLevel.Warn, message, origin));
+        lock (Entries)
+            Entries.Add(new Log(LogLevel.Warn, message, origin));
     }
 
     public static void Error(Exception ex, string message = "", string origin = "")
     {
-        Entries.Add(new Log(LogLevel.Error, ex, message, origin));
+        lock (Entries)
+            Entries.Add(new Log(LogLevel.Error, ex, message, origin));
     }
 
     public static void Fatal(Exception ex, string message = "", string origin = "")
     {
-        Entries.Add(new Log(LogLevel.Fatal, ex, message, origin));
+        lock (Entries)
+            Entries.Add(new Log(LogLevel.Fatal, ex, message, origin));
     }
 
     public static void ForceSave()
     {
         // Skips creating the folder or file when nothing is pending.
-        if (Entries.Any())
-            SaveLogs();
+        lock (Entries)
+        {
+            if (Entries.Any())
+                SaveLogs();
+        }
     }
 
     private static void SaveLogs()
@@ -111,8 +118,7 @@ public static class Logger
             int count;
             lock (Entries)
             {
-                // Snapshot the count so entries appended while writing are neither written nor
-                // removed in this pass.
+                // Adding waits for this lock, so the count is every entry written and dropped here.
                 count = Entries.Count;
 
                 using (StreamWriter sw = new StreamWriter(pathToLog, append: true))
@@ -120,11 +126,9 @@ public static class Logger
                     for (int i = 0; i < count; i++)
                         sw.WriteLine(Entries[i].ToString());
                 }
-            }
 
-            // Removal happens outside the lock, so entries added between the write and this call
-            // stay queued; only the first count entries, the ones written, are dropped.
-            Entries.RemoveRange(0, count);
+                Entries.RemoveRange(0, count);
+            }
         }
         catch (Exception)
         {
