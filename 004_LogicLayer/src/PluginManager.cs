@@ -45,7 +45,8 @@ public class PluginManager
 
         // The token is read now, so a later CancelPluginLoad swaps in a new source but this scan
         // keeps watching the old, cancelled one.
-        Task.Run(() => LoadPlugins(pathToFolder, eventId, pluginFound, loadCompleted, _cancellationTokenSource.Token));
+        var token = _cancellationTokenSource.Token;
+        Task.Run(() => LoadPlugins(pathToFolder, eventId, pluginFound, loadCompleted, token));
     }
 
     public void CancelPluginLoad()

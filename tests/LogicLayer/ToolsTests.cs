@@ -103,15 +103,29 @@ public class ToolsTests
     }
 
     [Fact]
+    public void APluginLoadCancelledRightAwayReportsNothing()
+    {
+        string plugins = PluginFolder();
+        var manager = new PluginManager();
+        Guid cancelled = Guid.NewGuid();
+        int cancelledEvents = 0;
+        var loaded = new ManualResetEventSlim();
+        manager.PluginFound += e => { if (e.EventId == cancelled) Interlocked.Increment(ref cancelledEvents); };
+        manager.PluginLoadComplete += e => { if (e.EventId == cancelled) Interlocked.Increment(ref cancelledEvents); else loaded.Set(); };
+
+        manager.LoadPluginsAsync(plugins, cancelled);
+        manager.CancelPluginLoad();
+        manager.LoadPluginsAsync(plugins, Guid.NewGuid());
+        Assert.True(loaded.Wait(20000));
+        Thread.Sleep(500);
+        Assert.Equal(0, cancelledEvents);
+    }
+
+    [Fact]
     public void PluginsAreListedFromTheirPluginYmlDisabledEnabledAndDeleted()
     {
-        string plugins = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(plugins);
+        string plugins = PluginFolder();
         string jar = Path.Combine(plugins, "greeter.jar");
-        using (var zip = ZipFile.Open(jar, ZipArchiveMode.Create))
-        using (var writer = new StreamWriter(zip.CreateEntry("plugin.yml").Open()))
-            writer.Write("name: Greeter\nversion: 1.2\nmain: a.b.Greeter\napi-version: '1.20'\nsoftdepend: [Vault]\ncommands:\n  greet:\n    description: Greets\n");
-
         var manager = new PluginManager();
         var found = new List<PluginInfo>();
         var loaded = new ManualResetEventSlim();
@@ -170,6 +184,19 @@ public class ToolsTests
         Assert.True(succeeded);
         server.StartupBatFilename = "run.bat";
         Assert.True(_mcss.ServerManager.ValidateBatFile(server));
+    }
+
+    /// <summary>
+    /// A temporary plugins folder holding greeter.jar with its plugin.yml.
+    /// </summary>
+    private static string PluginFolder()
+    {
+        string plugins = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(plugins);
+        using (var zip = ZipFile.Open(Path.Combine(plugins, "greeter.jar"), ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(zip.CreateEntry("plugin.yml").Open()))
+            writer.Write("name: Greeter\nversion: 1.2\nmain: a.b.Greeter\napi-version: '1.20'\nsoftdepend: [Vault]\ncommands:\n  greet:\n    description: Greets\n");
+        return plugins;
     }
 
     private static BackupHistoryItem AddHistory(Core.Servers.IServer server, DateTime completedAt)
