@@ -2,6 +2,7 @@ using Core;
 using Core.Backup;
 using Logging;
 using System.IO.Compression;
+using System.Text.RegularExpressions;
 
 namespace DataAccessLayer
 {
@@ -25,6 +26,7 @@ namespace DataAccessLayer
                 Protocol = profile.Protocol,
                 PathToDestinationFile = Path.Combine(destinationFolder, zipFileName)
             };
+            bool wroteFile = false;
 
             try
             {
@@ -45,6 +47,7 @@ namespace DataAccessLayer
 
                 using (var zip = ZipFile.Open(report.PathToDestinationFile, ZipArchiveMode.Create))
                 {
+                    wroteFile = true;
                     for (int i = 0; i < files.Count; i++)
                     {
                         cancellationToken.ThrowIfCancellationRequested();
@@ -70,7 +73,8 @@ namespace DataAccessLayer
                 report.LogMessage = ex.Message;
             }
 
-            if (report.Status != BackupStatus.Completed)
+            // A failed run removes only its own zip, never one that was there before.
+            if (report.Status != BackupStatus.Completed && wroteFile)
                 TryDelete(report.PathToDestinationFile);
 
             report.CompletedAt = DateTime.Now;
@@ -78,8 +82,10 @@ namespace DataAccessLayer
         }
 
         /// <summary>
-        /// Keeps the newest DeleteOldBackupsThreshold zips of the profile (named after it) in the
-        /// latest backup's folder, and deletes the older ones.
+        /// Keeps the newest DeleteOldBackupsThreshold zips of the profile in the latest backup's
+        /// folder, and deletes the older ones. The profile's zips are the names that
+        /// CustomZipFileFormat gives with its backup name: "[backupname]_[unix]" with profile
+        /// "Daily" takes Daily_1700000000.zip but not DailyExtra_1700000000.zip.
         /// </summary>
         public void DeleteOldBackup(BackupProfile profile, BackupHistoryItem latest)
         {
@@ -87,11 +93,27 @@ namespace DataAccessLayer
             if (latest.JobReport.Status != BackupStatus.Completed || !Directory.Exists(folder))
                 return;
 
-            var old = new DirectoryInfo(folder).GetFiles(profile.Name + "*.zip")
+            var ownName = ZipNamePattern(profile.Name);
+            var old = new DirectoryInfo(folder).GetFiles("*.zip")
+                .Where(f => ownName.IsMatch(f.Name))
                 .OrderByDescending(f => f.LastWriteTimeUtc)
                 .Skip(Math.Max(1, Globals.McssSettings.DeleteOldBackupsThreshold));
             foreach (var file in old)
                 TryDelete(file.FullName);
+        }
+
+        private static Regex ZipNamePattern(string backupName)
+        {
+            string format = Globals.McssSettings.CustomZipFileFormat;
+            format = string.IsNullOrEmpty(format) ? "[backupname]_[unix]" : format.TrimEnd(' ');
+            // Filled in the order the backup manager fills the name in.
+            string pattern = Regex.Escape(format)
+                .Replace(Regex.Escape("[date]"), ".+?")
+                .Replace(Regex.Escape("[time]"), ".+?")
+                .Replace(Regex.Escape("[unix]"), @"\d+")
+                .Replace(Regex.Escape("[backupname]"), Regex.Escape(backupName))
+                .Replace(Regex.Escape("[servername]"), ".+?");
+            return new Regex("^" + pattern + (format.EndsWith(".zip") ? "$" : @"\.zip$"));
         }
 
         private static bool IsBlacklisted(string relativeFile, BackupProfile profile)

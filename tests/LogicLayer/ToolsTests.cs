@@ -30,6 +30,8 @@ public class ToolsTests
         File.WriteAllText(Path.Combine(server.Path, "logs", "latest.log"), "log");
         File.WriteAllText(Path.Combine(server.Path, "secret.txt"), "secret");
         Globals.McssSettings.DeleteOldBackupsThreshold = 2;
+        Globals.McssSettings.CustomZipFileFormat = "[servername]_[backupname]_[unix]";
+        var extra = new BackupProfile { Name = "dailyextra", Destination = Path.Combine(Globals.PathBackups, "daily") };
         var profile = new BackupProfile
         {
             Name = "daily",
@@ -43,6 +45,9 @@ public class ToolsTests
         BackupHistoryItem last = null;
         backups.BackupCompleted += (_, _, history) => { last = history; completed.Release(); };
         backups.AddNew(profile, server.Guid);
+        backups.AddNew(extra, server.Guid);
+        backups.RunBackup(extra.Identifier, server.Guid);
+        Assert.True(completed.Wait(20000));
 
         for (int i = 0; i < 3; i++)
         {
@@ -61,9 +66,32 @@ public class ToolsTests
             Assert.DoesNotContain(entries, e => e.StartsWith("logs/"));
         }
 
-        Assert.Equal(3, server.BackupHistory.Count);
+        Assert.Equal(4, server.BackupHistory.Count);
         Assert.Equal(BackupStatus.Completed, profile.LastStatus);
-        Assert.Equal(2, Directory.GetFiles(profile.Destination, "*.zip").Length);
+        Assert.Equal(2, Directory.GetFiles(profile.Destination, "alpha_daily_*.zip").Length);
+        Assert.Single(Directory.GetFiles(profile.Destination, "alpha_dailyextra_*.zip"));
+    }
+
+    [Fact]
+    public void AFailedBackupLeavesTheZipThatWasThereBefore()
+    {
+        var server = ProgramFolder.CreateServer(_mcss.ServerManager, "alpha", GameServerFolder.FreePort());
+        Globals.McssSettings.CustomZipFileFormat = "[backupname]";
+        var profile = new BackupProfile { Name = "fixed", Destination = Path.Combine(Globals.PathBackups, "fixed") };
+        var backups = _mcss.ServerManager.BackupManager;
+        var completed = new SemaphoreSlim(0);
+        var statuses = new List<BackupStatus>();
+        backups.BackupCompleted += (_, _, history) => { statuses.Add(history.JobReport.Status); completed.Release(); };
+        backups.AddNew(profile, server.Guid);
+
+        backups.RunBackup(profile.Identifier, server.Guid);
+        Assert.True(completed.Wait(20000));
+        backups.RunBackup(profile.Identifier, server.Guid);
+        Assert.True(completed.Wait(20000));
+
+        Assert.Equal(new[] { BackupStatus.Completed, BackupStatus.Failed }, statuses.ToArray());
+        using var zip = ZipFile.OpenRead(Path.Combine(profile.Destination, "fixed.zip"));
+        Assert.Contains(zip.Entries, e => e.FullName == "vanilla.jar");
     }
 
     [Fact]
