@@ -4,6 +4,7 @@ using Core.Configuration;
 using Core.ServerAssets.Plugin;
 using Core.ServerAssets.ServerObjects;
 using LogicLayer;
+using Newtonsoft.Json.Linq;
 using System.IO.Compression;
 using Xunit;
 
@@ -123,11 +124,31 @@ public class ToolsTests
         Assert.True(moderation.SaveFile(new[] { new OppedPlayer { Name = "Steve", Uuid = new Player("Steve").Uuid } }, ConfigFile.Ops, false));
         Assert.True(moderation.SaveFile(new[] { new WhitelistedPlayer { Name = "Alex" } }, ConfigFile.WhitelistedPlayers, false));
 
-        Assert.Contains("\"name\": \"Steve\"", File.ReadAllText(Path.Combine(server.Path, "ops.json")));
+        string uuid = new Player("Steve").Uuid;
+        Assert.True(JToken.DeepEquals(JArray.Parse($"[{{'uuid':'{uuid}','name':'Steve','level':4,'bypassesPlayerLimit':false}}]"), JArray.Parse(File.ReadAllText(Path.Combine(server.Path, "ops.json")))));
+        Assert.True(JToken.DeepEquals(JArray.Parse("[{'uuid':null,'name':'Alex'}]"), JArray.Parse(File.ReadAllText(Path.Combine(server.Path, "whitelist.json")))));
         var ops = moderation.GetObjectsFromConfigFile(ConfigFile.Ops, false).Cast<OppedPlayer>().Single();
         Assert.Equal(("Steve", 4), (ops.Name, ops.Level));
         Assert.Equal("Alex", moderation.GetObjectsFromConfigFile(ConfigFile.WhitelistedPlayers, false).Cast<WhitelistedPlayer>().Single().Name);
         Assert.Empty(moderation.GetObjectsFromConfigFile(ConfigFile.BannedIps, false));
+    }
+
+    [Fact]
+    public void BedrockPermissionsAndAllowlistSurviveAReadAndSave()
+    {
+        string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "bedrock-" + Guid.NewGuid().ToString("N"))).FullName;
+        var files = new Dictionary<ConfigFile, string>
+        {
+            [ConfigFile.Ops] = "[{\"permission\":\"operator\",\"xuid\":\"2535416409681153\"}]",
+            [ConfigFile.WhitelistedPlayers] = "[{\"ignoresPlayerLimit\":false,\"name\":\"Steve\",\"xuid\":\"2535416409681153\"},{\"ignoresPlayerLimit\":true,\"name\":\"Alex\"}]"
+        };
+        var moderation = new ModerationToolbox(folder);
+        foreach (var file in files)
+        {
+            Assert.True(moderation.SaveFile(file.Value, file.Key, true));
+            Assert.True(moderation.SaveFile(moderation.GetObjectsFromConfigFile(file.Key, true), file.Key, true));
+            Assert.True(JToken.DeepEquals(JArray.Parse(file.Value), JArray.Parse(moderation.GetRawConfigFile(file.Key, true))));
+        }
     }
 
     [Fact]

@@ -16,6 +16,15 @@ namespace Core.ServerAssets.ServerObjects
         [JsonProperty("name")] public string Name { get; set; }
         [JsonProperty("level")] public int Level { get; set; } = 4;
         [JsonProperty("bypassesPlayerLimit")] public bool BypassesPlayerLimit { get; set; }
+
+        // A Bedrock server's permissions.json holds only these two, so an entry with a permission
+        // is written without the Java fields.
+        [JsonProperty("permission", NullValueHandling = NullValueHandling.Ignore)] public string Permission { get; set; }
+        [JsonProperty("xuid", NullValueHandling = NullValueHandling.Ignore)] public string Xuid { get; set; }
+        public bool ShouldSerializeUuid() => Permission == null;
+        public bool ShouldSerializeName() => Permission == null;
+        public bool ShouldSerializeLevel() => Permission == null;
+        public bool ShouldSerializeBypassesPlayerLimit() => Permission == null;
     }
 
     public class BannedPlayer : IServerObject
@@ -41,5 +50,10 @@ namespace Core.ServerAssets.ServerObjects
     {
         [JsonProperty("uuid")] public string Uuid { get; set; }
         [JsonProperty("name")] public string Name { get; set; }
+
+        // A Bedrock server's allowlist.json names players with these instead of a uuid.
+        [JsonProperty("ignoresPlayerLimit", NullValueHandling = NullValueHandling.Ignore)] public bool? IgnoresPlayerLimit { get; set; }
+        [JsonProperty("xuid", NullValueHandling = NullValueHandling.Ignore)] public string Xuid { get; set; }
+        public bool ShouldSerializeUuid() => IgnoresPlayerLimit == null;
     }
 }
