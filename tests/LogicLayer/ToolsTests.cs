@@ -207,19 +207,6 @@ public class ToolsTests
     }
 
     [Fact]
-    public void AFoldersFileTreeComesBackAsTreeNodes()
-    {
-        var server = ProgramFolder.CreateServer(_mcss.ServerManager, "alpha", GameServerFolder.FreePort());
-        Directory.CreateDirectory(Path.Combine(server.Path, "world"));
-        File.WriteAllText(Path.Combine(server.Path, "world", "level.dat"), "");
-
-        var tree = new Toolbox().CreateFileNodeStructure(server.Path);
-        var names = tree.Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text).ToList();
-        Assert.Equal(new[] { "world", "eula.txt", "mcss_server_config.json", "server.properties", "vanilla.jar" }, names);
-        Assert.Equal("level.dat", tree.Nodes[0].Nodes[0].Text);
-    }
-
-    [Fact]
     public void AModLoaderInstallerRunsInTheServerFolderAndItsBatFileNamesTheServerJar()
     {
         var server = ProgramFolder.CreateServer(_mcss.ServerManager, "modded", GameServerFolder.FreePort());

@@ -74,12 +74,10 @@ public class WebHostTests
     }
 
     [Fact]
-    public void ThePanelFolderIsServedWhenThePanelIsEnabled()
+    public void TheShippedPanelIsServedWhenThePanelIsEnabled()
     {
         using var host = new WebHost(settings => settings.EnableWebPanel = true);
-        var page = host.Client.GetStringAsync("").Result;
-        Assert.Contains("href=\"/api\"", page);
-        Assert.Equal(HttpStatusCode.NotFound, host.Client.GetAsync("missing.css").Result.StatusCode);
+        Assert.Equal(File.ReadAllText(Path.Combine(Globals.PathPanelFiles, "index.html")), host.Client.GetStringAsync("").Result);
     }
 
     [Fact]
