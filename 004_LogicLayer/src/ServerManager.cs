@@ -400,7 +400,7 @@ namespace LogicLayer
                 return (_data.DoesFileExist(startupOptions));
             }
 
-            // Any startup method other than StartupLine or BatFile always counts as invalid.
+            // Any startup method other than JavaStartupLine or BatFile always counts as invalid.
             return server.StartupMethode == ServerStartupMethode.BatFile &&
                    (_data.DoesFileExist(server.Path, server.StartupBatFilename));
         }

@@ -25,7 +25,8 @@ namespace LogicLayer.Config;
 
 /// <summary>
 /// The way back of ConfigTranslator: builds the stored configs from the program's settings and
-/// servers, so that saving and loading again gives the same values.
+/// servers, so that saving and loading again gives the same values, except where the stored form
+/// has no twin: ServerTabOrder.DateDescending is saved as CreationOrder and loads as DateAscending.
 /// </summary>
 public static class ConfigConstructor
 {

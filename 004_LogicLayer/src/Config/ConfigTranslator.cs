@@ -522,7 +522,7 @@ public static class ConfigTranslator
                 return TaskPlayerRequirement.Players;
             case DataAccessLayer.Configuration.Task.TaskPlayerRequirement.RunOnlyWhenNoPlayersAreOnline:
                 return TaskPlayerRequirement.NoPlayers;
-            // Any unlisted value falls back to AlwaysRun, so an unknown stored requirement never
+            // Any unlisted value falls back to Any, so an unknown stored requirement never
             // blocks a task from running.
             default:
                 return TaskPlayerRequirement.Any;
@@ -530,7 +530,7 @@ public static class ConfigTranslator
     }
 
     /// <summary>
-    /// Maps the stored keep-online setting. Any value without a case returns Disabled.
+    /// Maps the stored keep-online setting. Any value without a case returns None.
     /// </summary>
     public static ServerKeepOnlineSetting GetMatchingKeepOnline(DataAccessLayer.Configuration.Server.ServerKeepOnlineSetting keepOnline)
     {
