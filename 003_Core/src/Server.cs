@@ -176,6 +176,8 @@ namespace Core
             {
                 case ServerStatus.Starting:
                     Statistics.SendNullStat();
+                    // A start while the last process is still stopping has no Offline in between.
+                    Console.ShouldLookForOnlineFlag = true;
 
                     break;
                 case ServerStatus.Online:
@@ -324,8 +326,8 @@ namespace Core
                         Console.MakeAnnouncement($"The server was auto killed after {Globals.McssSettings.ServerInactivityKillCounter} seconds.", AnnouncementType.Info);
                         Console.MakeAnnouncement("You can edit this setting in the program settings", AnnouncementType.Info);
                         
+                        // Offline follows once through the process's Exited event, with its stop origin.
                         Kill();
-                        InvokeServerStatus(ServerStatus.Offline);
                     }
                 });
 

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests;
 
+[Collection("Globals")]
 public class ServerTests
 {
     [Fact]
@@ -38,6 +39,9 @@ public class ServerTests
 
         server.Start();
         GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
+        server.Stop();
+        server.Start();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
         server.Kill();
         GameServerFolder.WaitFor(() => server.Status == ServerStatus.Offline);
     }
@@ -51,18 +55,46 @@ public class ServerTests
         int starts = 0;
         server.StatusChanged += s => { if (s == ServerStatus.Starting) Interlocked.Increment(ref starts); };
 
-        server.Start();
-        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
-
-        string processName = server.ServerProcess.ProcessName;
-        Process.GetProcessById(int.Parse(processName.Substring(processName.LastIndexOf('_') + 1))).Kill();
-        GameServerFolder.WaitFor(() => starts == 2 && server.Status == ServerStatus.Online);
+        StartCrashAndWaitForTheRestart(server, () => starts);
 
         server.Stop();
         GameServerFolder.WaitFor(() => server.Status == ServerStatus.Offline);
         Thread.Sleep(1500);
         Assert.Equal(ServerStatus.Offline, server.Status);
         Assert.Equal(2, starts);
+    }
+
+    [Fact]
+    public void AServerThatIgnoresStopIsKilledAfterTheCountdownGoesOfflineOnceAndStaysOffline()
+    {
+        using var folder = new GameServerFolder();
+        File.WriteAllText(Path.Combine(folder.Path, "hang.sh"), "echo '[Server thread/INFO]: Done (0.1s)! For help, type \"help\"'\nexec sleep 600\n");
+        var server = folder.CreateVanillaServer();
+        server.JavaPathOverride = "/bin/sh";
+        server.StartupLineTemplate = "hang.sh";
+        server.KeepOnline = ServerKeepOnlineSetting.Elevated;
+        int starts = 0, offlines = 0;
+        server.StatusChanged += s =>
+        {
+            if (s == ServerStatus.Starting) Interlocked.Increment(ref starts);
+            if (s == ServerStatus.Offline) Interlocked.Increment(ref offlines);
+        };
+        int killCounter = Core.Globals.McssSettings.ServerInactivityKillCounter;
+        Core.Globals.McssSettings.ServerInactivityKillCounter = 1;
+        try
+        {
+            StartCrashAndWaitForTheRestart(server, () => starts);
+
+            server.Stop();
+            GameServerFolder.WaitFor(() => server.Status == ServerStatus.Offline);
+            Thread.Sleep(1500);
+            Assert.Equal(ServerStatus.Offline, server.Status);
+            Assert.Equal((2, 2), (starts, offlines));
+        }
+        finally
+        {
+            Core.Globals.McssSettings.ServerInactivityKillCounter = killCounter;
+        }
     }
 
     [Fact]
@@ -80,5 +112,18 @@ public class ServerTests
         server.Stop();
         GameServerFolder.WaitFor(() => server.Status == ServerStatus.Offline);
         Assert.Contains(server.Console.Lines, l => l.Contains("Stopping the server"));
+    }
+
+    /// <summary>
+    /// Starts the server, ends its process from outside and waits until Keep Online has started it
+    /// again, the second start.
+    /// </summary>
+    private static void StartCrashAndWaitForTheRestart(Core.Servers.Implementation.VanillaServer server, Func<int> starts)
+    {
+        server.Start();
+        GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online);
+        string processName = server.ServerProcess.ProcessName;
+        Process.GetProcessById(int.Parse(processName.Substring(processName.LastIndexOf('_') + 1))).Kill();
+        GameServerFolder.WaitFor(() => starts() == 2 && server.Status == ServerStatus.Online);
     }
 }

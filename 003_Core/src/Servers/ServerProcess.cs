@@ -139,9 +139,13 @@ public class ServerProcess
             StartInfo = _psi
         };
 
-        // Clears the handle so later commands and kills do nothing.
+        // Clears the handle so later commands and kills do nothing. An earlier process that a
+        // restart ended reports nothing, and leaves the new handle alone.
         _cmd.Exited += (s, e) =>
         {
+            if (s != _cmd)
+                return;
+
             _cmd = null;
 
             // A stop the program asked for is ThroughMcss; any other exit, such as a crash, is
