@@ -1,5 +1,6 @@
 using Core.Scheduling;
 using Core.Scheduling.Timings;
+using System.Diagnostics;
 using Xunit;
 
 namespace Tests;
@@ -34,5 +35,30 @@ public class SchedulerTests
 
         Thread.Sleep(1500);
         Assert.Equal(0, fired);
+    }
+
+    [Fact]
+    public void OneOffTasksQueuedWhileOthersFireRunOnceEachAndCanBeQueuedAgain()
+    {
+        using var scheduler = new Scheduler();
+        int fired = 0;
+        scheduler.JobInvoked += _ => Interlocked.Increment(ref fired);
+        var tasks = new List<ScheduledTask>();
+        var queueing = Stopwatch.StartNew();
+        while (queueing.ElapsedMilliseconds < 3000)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                var task = new ScheduledTask { Timing = new SecondInterval { Interval = 1, Repeat = false } };
+                tasks.Add(task);
+                scheduler.QueueTask(task);
+            }
+            Thread.Sleep(5);
+        }
+
+        GameServerFolder.WaitFor(() => fired == tasks.Count, 10000);
+        Thread.Sleep(500);
+        tasks.ForEach(scheduler.QueueTask);
+        GameServerFolder.WaitFor(() => fired == 2 * tasks.Count, 10000);
     }
 }

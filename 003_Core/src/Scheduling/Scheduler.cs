@@ -72,33 +72,37 @@ namespace Core.Scheduling
         /// <param name="task">The task.</param>
         public void QueueTask(ScheduledTask task)
         {
-            // A task that is already queued stays as it is; call RequeueTask to apply new timings.
-            if (this._timers.ContainsKey(task.TaskId))
+            // Timers fire on pool threads that refresh and unqueue their own tasks, so the timers
+            // are read and changed only under their lock.
+            lock (this._timers)
             {
-                return;
-            }
-
-            Logger.Info($"Scheduling task: {task.TaskId}, {task.Name} DS: {task.Timing.GetDelayBeforeStarting()} TR:{task.Timing.GetTimeWhenToRepeat()}", "Scheduler");
-            // The callback runs on a thread-pool thread, so JobInvoked handlers run off the
-            // caller's thread.
-            System.Threading.Timer timer = new System.Threading.Timer(callback =>
-            {
-                //Job has invoked
-                this.JobInvoked?.Invoke(task);
-                // Reapplies the timing on each fire; for FixedTime this recalculates the wait
-                // until the next occurrence.
-                this.RefreshTaskTimings(task);
-
-                // If it shouldn't be repeated, unqueue it
-                if (task.Timing is IRepeatable repeatable && repeatable.Repeat == false)
+                // A task that is already queued stays as it is; call RequeueTask to apply new timings.
+                if (this._timers.ContainsKey(task.TaskId))
                 {
-                    this.UnqueueTask(task.TaskId);
+                    return;
                 }
-            }, null, task.Timing.GetDelayBeforeStarting(), task.Timing.GetTimeWhenToRepeat());
 
-            // The timer is added to the dictionary only after it is created, so with a zero delay
-            // the callback can run before its entry exists.
-            this._timers.Add(task.TaskId, timer);
+                Logger.Info($"Scheduling task: {task.TaskId}, {task.Name} DS: {task.Timing.GetDelayBeforeStarting()} TR:{task.Timing.GetTimeWhenToRepeat()}", "Scheduler");
+                // The callback runs on a thread-pool thread, so JobInvoked handlers run off the
+                // caller's thread.
+                System.Threading.Timer timer = new System.Threading.Timer(callback =>
+                {
+                    //Job has invoked
+                    this.JobInvoked?.Invoke(task);
+                    // Reapplies the timing on each fire; for FixedTime this recalculates the wait
+                    // until the next occurrence.
+                    this.RefreshTaskTimings(task);
+
+                    // If it shouldn't be repeated, unqueue it
+                    if (task.Timing is IRepeatable repeatable && repeatable.Repeat == false)
+                    {
+                        this.UnqueueTask(task.TaskId);
+                    }
+                }, null, task.Timing.GetDelayBeforeStarting(), task.Timing.GetTimeWhenToRepeat());
+
+                // A callback that fires at once waits for this lock, so it finds the entry added here.
+                this._timers.Add(task.TaskId, timer);
+            }
         }
 
         /// <summary>
@@ -108,15 +112,21 @@ namespace Core.Scheduling
         public void UnqueueTask(Guid taskGuid)
         {
             // Returns quietly for an unknown id or when nothing is queued.
-            if (this._timers == null || this._timers.Count <= 0)
+            if (this._timers == null)
                 return;
 
-            if (this._timers.Any(t => t.Key == taskGuid))
+            lock (this._timers)
             {
+                if (this._timers.Count <= 0)
+                    return;
 
-                Logger.Info($"Unscheduling task: {taskGuid}", "Scheduler");
-                this.StopTimer(this._timers.FirstOrDefault(t => t.Key == taskGuid));
-                this._timers.Remove(taskGuid);
+                if (this._timers.Any(t => t.Key == taskGuid))
+                {
+
+                    Logger.Info($"Unscheduling task: {taskGuid}", "Scheduler");
+                    this.StopTimer(this._timers.FirstOrDefault(t => t.Key == taskGuid));
+                    this._timers.Remove(taskGuid);
+                }
             }
         }
 
@@ -149,10 +159,13 @@ namespace Core.Scheduling
         /// <param name="task">The task being refreshed.</param>
         public void RefreshTaskTimings(ScheduledTask task)
         {
-            if (!this._timers.ContainsKey(task.TaskId))
-                return;
+            lock (this._timers)
+            {
+                if (!this._timers.ContainsKey(task.TaskId))
+                    return;
 
-            this._timers[task.TaskId]?.Change(task.Timing.GetDelayBeforeStarting(), task.Timing.GetTimeWhenToRepeat());
+                this._timers[task.TaskId]?.Change(task.Timing.GetDelayBeforeStarting(), task.Timing.GetTimeWhenToRepeat());
+            }
         }
 
         /// <summary>
@@ -182,9 +195,12 @@ namespace Core.Scheduling
         /// </summary>
         private void StopTimers()
         {
-            foreach (var timer in this._timers)
+            lock (this._timers)
             {
-                this.StopTimer(timer);
+                foreach (var timer in this._timers)
+                {
+                    this.StopTimer(timer);
+                }
             }
         }
 
