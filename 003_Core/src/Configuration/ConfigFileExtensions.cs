@@ -33,9 +33,9 @@ namespace Core.Configuration
                 case ConfigFile.Ops:
                     return "deop " + parameter;
                 case ConfigFile.BannedPlayers:
-                // Both ban lists share "pardon" for removal.
-                case ConfigFile.BannedIps:
                     return "pardon " + parameter;
+                case ConfigFile.BannedIps:
+                    return "pardon-ip " + parameter;
                 case ConfigFile.WhitelistedPlayers:
                     return "whitelist remove " + parameter;
                 default:

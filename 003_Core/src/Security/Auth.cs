@@ -242,7 +242,7 @@ namespace Core.Security
 
             // Catalogs are compared by reference, so an equal but different dictionary still
             // counts as a change.
-            if (user.HasAccessToAllServers != hasAccessToAllServers ||
+            if (hasAccessToAllServers.HasValue && user.HasAccessToAllServers != hasAccessToAllServers.Value ||
                 user.CustomServerAuthorizationCatalog != customServerPermissionCatalog)
             {
                 serverAccessHasChanged = true;

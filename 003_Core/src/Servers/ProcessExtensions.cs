@@ -24,11 +24,12 @@ internal static class ProcessExtensions
 
             var childs = new List<Process>();
 
-            var mos = new ManagementObjectSearcher(
+            using var mos = new ManagementObjectSearcher(
                 $@"select * from Win32_Process where ParentProcessID={process.Id}"
             );
+            using var results = mos.Get();
 
-            foreach (var managementBaseObject in mos.Get())
+            foreach (var managementBaseObject in results)
             {
                 var mo = (ManagementObject)managementBaseObject;
 

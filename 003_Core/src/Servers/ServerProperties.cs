@@ -118,9 +118,9 @@ public class ServerProperties
                 // comment lines stored under random keys come back out.
                 if (item.Value.StartsWith("#"))
                 {
-                    // A stored stamp line that begins with exactly this lower-case prefix is
-                    // replaced by a fresh stamp with the current local time.
-                    if (item.Value.StartsWith("#edited by mc server soft at"))
+                    // A stored stamp line, in any case, is replaced by a fresh stamp with the
+                    // current local time.
+                    if (item.Value.StartsWith("#edited by mc server soft at", StringComparison.OrdinalIgnoreCase))
                     {
                         text += $"#Edited by MC Server Soft at {DateTime.Now}{Environment.NewLine}";
                         continue;
@@ -725,8 +725,7 @@ public class ServerProperties
                 return 25565;
             }
 
-            int.TryParse(text, out var result);
-            return result;
+            return int.TryParse(text, out var result) ? result : 25565;
         }
         catch (Exception)
         {

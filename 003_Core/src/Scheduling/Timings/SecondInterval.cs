@@ -28,14 +28,12 @@ namespace Core.Scheduling.Timings
 
         public long GetDelayBeforeStarting()
         {
-            // Computed in int before widening to long, so an Interval above about 2,147,483
-            // seconds overflows.
-            return this.Interval * 1000;
+            return this.Interval * 1000L;
         }
 
         public long GetTimeWhenToRepeat()
         {
-            return this.Repeat ? this.Interval * 1000 : -1;
+            return this.Repeat ? this.Interval * 1000L : -1;
         }
     }
 }
