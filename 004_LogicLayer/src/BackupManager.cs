@@ -168,9 +168,9 @@ namespace LogicLayer
 
             var backupStatusChanged = new Progress<BackupStatus>(status =>
             {
-                // Assumes the profile is still in the templates; if it was removed during the job,
-                // the indexer throws KeyNotFoundException.
-                GetBackupTemplates(guidOfServer)[backupProfile.Identifier].LastStatus = status;
+                // A profile removed during the job has no template left to update.
+                if (GetBackupTemplates(guidOfServer).TryGetValue(backupProfile.Identifier, out var template))
+                    template.LastStatus = status;
                 BackupStatusChanged?.Invoke(backupProfile.Identifier, status);
             });
 
@@ -179,10 +179,13 @@ namespace LogicLayer
                 // Removed first so a new run of the same profile is accepted even if a later step
                 // throws.
                 RemoveBackupFromInProgress(backupProfile.Identifier);
-                // Update any changes
-                GetBackupTemplates(guidOfServer)[backupProfile.Identifier].LastStatus = backupReport.Status;
-                // Stores the start time, not the finish time, as CompletedAt.
-                GetBackupTemplates(guidOfServer)[backupProfile.Identifier].CompletedAt = startTime;
+                // Update any changes, while the profile is still there
+                if (GetBackupTemplates(guidOfServer).TryGetValue(backupProfile.Identifier, out var template))
+                {
+                    template.LastStatus = backupReport.Status;
+                    // Stores the start time, not the finish time, as CompletedAt.
+                    template.CompletedAt = startTime;
+                }
 
                 BackupHistoryItem history = new BackupHistoryItem
                 {
@@ -223,10 +226,9 @@ namespace LogicLayer
 
             // Ensure it ends with .zip
             customZipFile = customZipFile.TrimEnd(' ');
-            // Checked after trimming trailing spaces so "name.zip " does not become
-            // "name.zip.zip"; the comparison is case-sensitive, so ".ZIP" still gets ".zip"
-            // appended.
-            if (!customZipFile.EndsWith(".zip"))
+            // Checked after trimming trailing spaces, and in any case, so neither "name.zip " nor
+            // "name.ZIP" gets a second extension.
+            if (!customZipFile.EndsWith(".zip", StringComparison.OrdinalIgnoreCase))
             {
                 customZipFile += ".zip";
             }

@@ -197,7 +197,7 @@ namespace LogicLayer
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden
             };
-            Process proc = new Process()
+            using Process proc = new Process()
             {
                 StartInfo = startInfo
             };

@@ -68,9 +68,9 @@ public class PluginManager
             {
                 if (file.IsEnabled) return;
 
-                // EnablePluginAsync only queues a task and returns, so ToggleAllCompleted can fire
-                // before the individual PluginStatusChanged events.
-                EnablePluginAsync(file.FileLocation, eventId);
+                // Each toggle is waited for, so ToggleAllCompleted fires after every
+                // PluginStatusChanged.
+                EnablePluginAsync(file.FileLocation, eventId).Wait();
             });
 
             ToggleAllCompleted?.Invoke(new Core.Events.SimpleEventArgs(eventId));
@@ -89,16 +89,16 @@ public class PluginManager
                 // exactly one PluginStatusChanged.
                 if (file.IsEnabled == false) return;
 
-                DisablePluginAsync(file.FileLocation, eventId);
+                DisablePluginAsync(file.FileLocation, eventId).Wait();
             });
             
             ToggleAllCompleted?.Invoke(new Core.Events.SimpleEventArgs(eventId));
         });
     }
 
-    public void EnablePluginAsync(string pathToPlugin, Guid eventId)
+    public Task EnablePluginAsync(string pathToPlugin, Guid eventId)
     {
-        Task.Run(() =>
+        return Task.Run(() =>
         {
             var result = _data.EnablePlugin(pathToPlugin);
             // Raised directly from the pool thread, not through Progress, so handlers that touch
@@ -108,9 +108,9 @@ public class PluginManager
         });
     }
     
-    public void DisablePluginAsync(string pathToPlugin, Guid eventId)
+    public Task DisablePluginAsync(string pathToPlugin, Guid eventId)
     {
-        Task.Run(() =>
+        return Task.Run(() =>
         {
             var result = _data.DisablePlugin(pathToPlugin);
             PluginStatusChanged?.Invoke(new Core.Events.PluginStatusChangedEventArgs(eventId)

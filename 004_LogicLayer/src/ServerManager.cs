@@ -289,23 +289,23 @@ namespace LogicLayer
             var deleteCompleted = new Progress<bool>(value =>
             {
                 ServerDeleted?.Invoke(guid);
-                // deleteCompleted may run before the Remove below has happened, because Remove
-                // runs after the data call returns on the worker thread. The count can then still
-                // include this server.
+                // The server left the dictionary before its files were deleted, so the count no
+                // longer includes it.
                 if (_servers.Count() <= 0)
                 {
                     DeletedLastServer?.Invoke();
                 }
             });
+            // The server leaves the dictionary here, on the caller's thread, and the data calls
+            // below use the instance taken before.
+            var server = _servers[guid];
+            _servers.Remove(guid);
             Task.Run(() =>
             {
                 if (keepFiles)
-                    _data.DeleteServerConfig(_servers[guid].PathConfig, deleteCompleted);
+                    _data.DeleteServerConfig(server.PathConfig, deleteCompleted);
                 else
-                    _data.DeleteServer(_servers[guid].Path, deleteCompleted);
-                // The server leaves the dictionary only after the delete call returns, so
-                // _servers[guid] is still valid inside the data calls above.
-                _servers.Remove(guid);
+                    _data.DeleteServer(server.Path, deleteCompleted);
             });
         }
 
@@ -987,7 +987,8 @@ namespace LogicLayer
 
         private bool AddServer(IServer server)
         {
-            if (server == null || !server.IsValid()) return false;
+            // A server already in the dictionary, such as one reported twice, is not added again.
+            if (server == null || !server.IsValid() || _servers.ContainsKey(server.Guid)) return false;
 
             //Check the server version.
             string serverJar;

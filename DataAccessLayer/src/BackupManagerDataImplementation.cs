@@ -113,7 +113,7 @@ namespace DataAccessLayer
                 .Replace(Regex.Escape("[unix]"), @"\d+")
                 .Replace(Regex.Escape("[backupname]"), Regex.Escape(backupName))
                 .Replace(Regex.Escape("[servername]"), ".+?");
-            return new Regex("^" + pattern + (format.EndsWith(".zip") ? "$" : @"\.zip$"));
+            return new Regex("^" + pattern + (format.EndsWith(".zip", StringComparison.OrdinalIgnoreCase) ? "$" : @"\.zip$"));
         }
 
         private static bool IsBlacklisted(string relativeFile, BackupProfile profile)

@@ -101,10 +101,12 @@ public class ServerManagerTests
         GameServerFolder.WaitFor(() => server.Status == ServerStatus.Online && other.Status == ServerStatus.Online);
 
         var offline = new System.Collections.Concurrent.ConcurrentDictionary<Guid, bool>();
+        int lastDeleted = 0;
         Servers.ServerStatusChanged += info => { if (info.Status == ServerStatus.Offline) offline[info.Guid] = true; };
+        Servers.DeletedLastServer += () => Interlocked.Increment(ref lastDeleted);
         Servers.DeleteServer(server.Guid);
         Servers.DeleteServer(other.Guid);
-        GameServerFolder.WaitFor(() => offline.Count == 2 && !Servers.Any());
+        GameServerFolder.WaitFor(() => offline.Count == 2 && !Servers.Any() && lastDeleted > 0);
         Assert.False(Directory.Exists(beta));
     }
 

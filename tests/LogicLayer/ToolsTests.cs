@@ -71,6 +71,18 @@ public class ToolsTests
         Assert.Equal(BackupStatus.Completed, profile.LastStatus);
         Assert.Equal(2, Directory.GetFiles(profile.Destination, "alpha_daily_*.zip").Length);
         Assert.Single(Directory.GetFiles(profile.Destination, "alpha_dailyextra_*.zip"));
+
+        var suspended = new BackupProfile { Name = "suspended", Suspend = true };
+        backups.AddNew(suspended, server.Guid);
+        server.Start();
+        GameServerFolder.WaitFor(() => server.Status == Core.Servers.ServerStatus.Online);
+        backups.RunBackup(suspended.Identifier, server.Guid);
+        backups.Remove(suspended.Identifier, server.Guid);
+        Assert.True(completed.Wait(20000));
+        Assert.Equal(("suspended", BackupStatus.Completed, 5), (last.ProfileName, last.JobReport.Status, server.BackupHistory.Count));
+        GameServerFolder.WaitFor(() => server.Status == Core.Servers.ServerStatus.Online);
+        server.Kill();
+        GameServerFolder.WaitFor(() => server.Status == Core.Servers.ServerStatus.Offline);
     }
 
     [Fact]
@@ -131,6 +143,7 @@ public class ToolsTests
         Assert.Equal(("Steve", 4), (ops.Name, ops.Level));
         Assert.Equal("Alex", moderation.GetObjectsFromConfigFile(ConfigFile.WhitelistedPlayers, false).Cast<WhitelistedPlayer>().Single().Name);
         Assert.Empty(moderation.GetObjectsFromConfigFile(ConfigFile.BannedIps, false));
+        Assert.Equal(("pardon Steve", "pardon-ip 127.0.0.2"), (ConfigFile.BannedPlayers.GetRemoveCommand("Steve"), ConfigFile.BannedIps.GetRemoveCommand("127.0.0.2")));
     }
 
     [Fact]
@@ -198,6 +211,24 @@ public class ToolsTests
         manager.EnablePluginAsync(result.FileLocation, Guid.NewGuid());
         Assert.True(toggled.Wait(20000));
         Assert.True(File.Exists(jar));
+
+        for (int i = 0; i < 4; i++)
+            File.Copy(jar, Path.Combine(plugins, $"copy{i}.jar"));
+        var toggledAll = new SemaphoreSlim(0);
+        bool allDisabled = false, allEnabled = false;
+        manager.ToggleAllCompleted += _ =>
+        {
+            var files = Directory.GetFiles(plugins);
+            allDisabled = files.All(f => f.EndsWith(".disabled"));
+            allEnabled = files.All(f => f.EndsWith(".jar"));
+            toggledAll.Release();
+        };
+        manager.DisableAllPluginsAsync(plugins, Guid.NewGuid());
+        Assert.True(toggledAll.Wait(20000));
+        Assert.True(allDisabled);
+        manager.EnableAllPluginsAync(plugins, Guid.NewGuid());
+        Assert.True(toggledAll.Wait(20000));
+        Assert.True(allEnabled);
 
         var removed = new ManualResetEventSlim();
         manager.PluginRemoved += e => { Assert.True(e.WasSuccess); removed.Set(); };
