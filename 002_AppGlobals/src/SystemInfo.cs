@@ -43,9 +43,9 @@ namespace AppGlobals
         {
             try
             {
-                // The process handle is never waited on or disposed, and only the first stderr
-                // line is read.
-                var process = Process.Start(new ProcessStartInfo
+                // The version is the first stderr line; the rest is read to the end before the
+                // process is waited for.
+                using var process = Process.Start(new ProcessStartInfo
                 {
                     FileName = "java.exe",
                     Arguments = " -version",
@@ -56,7 +56,10 @@ namespace AppGlobals
 
                 // java prints its version to standard error, not standard output, which is why
                 // stderr is redirected.
-                return new JavaVersion(process.StandardError.ReadLine());
+                var version = new JavaVersion(process.StandardError.ReadLine());
+                process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                return version;
             }
             catch (Exception)
             {
@@ -73,7 +76,9 @@ namespace AppGlobals
             {
                 // Sums Capacity over all installed modules; a machine with two 8 GiB modules
                 // returns 17179869184.
-                return new ManagementObjectSearcher("SELECT Capacity FROM Win32_PhysicalMemory").Get().Cast<ManagementObject>()
+                using var searcher = new ManagementObjectSearcher("SELECT Capacity FROM Win32_PhysicalMemory");
+                using var results = searcher.Get();
+                return results.Cast<ManagementObject>()
                     .Sum(x => Convert.ToInt64(x.Properties["Capacity"].Value));
             }
             catch (Exception ex)
@@ -106,8 +111,10 @@ namespace AppGlobals
             {
                 // When there is no result, "Unknown" is passed on and comes back unchanged from
                 // GetCleanOSName.
+                using var searcher = new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem");
+                using var results = searcher.Get();
                 var operatingSystemName =
-                    (new ManagementObjectSearcher("SELECT Caption FROM Win32_OperatingSystem").Get().Cast<ManagementObject>()
+                    (results.Cast<ManagementObject>()
                         .Select(x => x.GetPropertyValue("Caption")).FirstOrDefault() ?? "Unknown").ToString();
                 return GetCleanOSName(operatingSystemName);
             }
@@ -125,8 +132,10 @@ namespace AppGlobals
         {
             try
             {
+                using var searcher = new ManagementObjectSearcher("SELECT ProductType FROM Win32_OperatingSystem");
+                using var results = searcher.Get();
                 var productType =
-                    new ManagementObjectSearcher("SELECT ProductType FROM Win32_OperatingSystem").Get().Cast<ManagementObject>()
+                    results.Cast<ManagementObject>()
                         .Select(x => x.GetPropertyValue("ProductType")).FirstOrDefault();
                 if (productType == null)
                     return "Unknown";

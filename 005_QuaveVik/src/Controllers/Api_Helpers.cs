@@ -153,15 +153,15 @@ public static class ApiHelperMethodes
     }
 
     /// <summary>
-    /// The lookup uses DisplayName as the key value and returns "" when the resolved user has no
-    /// username.
+    /// The lookup uses DisplayName as the key value and returns "" when no user, or no username,
+    /// is found for it.
     /// </summary>
     public static string GetUsername(IRequest request)
     {
         string? requestKey = request.GetUser<RalnotiaApiKeyUser>()?.DisplayName;
         var userId = Core.Globals.McssSettings.TempApiKeys.FirstOrDefault(u => u.Key == requestKey)?.BelongsToUserId ?? Guid.Empty;
 
-        return Core.Globals.McssSettings.WebApiUsers.Where(u => u.Identifier == userId).FirstOrDefault().Username ?? "";
+        return Core.Globals.McssSettings.WebApiUsers.Where(u => u.Identifier == userId).FirstOrDefault()?.Username ?? "";
     }
 
     /// <summary>

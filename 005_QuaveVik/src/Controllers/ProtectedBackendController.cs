@@ -50,6 +50,8 @@ namespace QuaveVik.Controllers
                 {
                     MemoryStream imageMemory = new MemoryStream();
                     ((Image)userAvatar).Save(imageMemory, ImageFormat.Png);
+                    // Every image handed in here is a fresh one, loaded or made for this answer.
+                    userAvatar.Dispose();
 
                     return request.Respond()
                                   .Content(new StreamContent(imageMemory, (ulong)imageMemory.Length, null))
