@@ -168,9 +168,16 @@ namespace LogicLayer
 
             var backupStatusChanged = new Progress<BackupStatus>(status =>
             {
-                // A profile removed during the job has no template left to update.
-                if (GetBackupTemplates(guidOfServer).TryGetValue(backupProfile.Identifier, out var template))
-                    template.LastStatus = status;
+                lock (_backupsInProgress)
+                {
+                    // Progress reports run in no set order: a status that arrives after the job's
+                    // report took the backup off the in-progress list is stale.
+                    if (!_backupsInProgress.ContainsKey(backupProfile.Identifier))
+                        return;
+                    // A profile removed during the job has no template left to update.
+                    if (GetBackupTemplates(guidOfServer).TryGetValue(backupProfile.Identifier, out var template))
+                        template.LastStatus = status;
+                }
                 BackupStatusChanged?.Invoke(backupProfile.Identifier, status);
             });
 
