@@ -115,11 +115,10 @@ public static class Logger
 
         try
         {
-            int count;
             lock (Entries)
             {
                 // Adding waits for this lock, so the count is every entry written and dropped here.
-                count = Entries.Count;
+                int count = Entries.Count;
 
                 using (StreamWriter sw = new StreamWriter(pathToLog, append: true))
                 {
