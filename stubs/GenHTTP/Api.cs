@@ -1,5 +1,5 @@
 // Stand-in for the GenHTTP web framework, which NuGet here does not serve: only the namespaces,
-// types and members that the web part (005_QuaveVik) calls, written from those callers.
+// types and members that the web part (QuaveVik) calls, written from those callers.
 // This file: the framework's API (handlers, concerns, requests, responses, host).
 using System.IO.Compression;
 using System.Net;
