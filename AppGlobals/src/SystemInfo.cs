@@ -167,45 +167,45 @@ namespace AppGlobals
                 return "Unknown";
 
             name = name.Replace("Microsoft ", "");
-            var tempOSName = name.ToLower();
+            var lowerCaseName = name.ToLower();
             // Order matters: "2012 r2" and "2008 r2" are checked before their plain years, and
             // "windows 8.1" before "windows 8", because Contains would otherwise match the shorter
             // name first.
-            if (tempOSName.Contains("server"))
+            if (lowerCaseName.Contains("server"))
             {
-                if (tempOSName.Contains("server 2022"))
+                if (lowerCaseName.Contains("server 2022"))
                     return "Windows Server 2022";
-                if (tempOSName.Contains("server 2019"))
+                if (lowerCaseName.Contains("server 2019"))
                     return "Windows Server 2019";
-                if (tempOSName.Contains("server 2016"))
+                if (lowerCaseName.Contains("server 2016"))
                     return "Windows Server 2016";
-                if (tempOSName.Contains("server 2012 r2"))
+                if (lowerCaseName.Contains("server 2012 r2"))
                     return "Windows Server 2012 R2";
-                if (tempOSName.Contains("server 2012"))
+                if (lowerCaseName.Contains("server 2012"))
                     return "Windows Server 2012";
                 // This check comes after the 2012 checks, so a name containing both would be
                 // reported as a 2012 server.
-                if (tempOSName.Contains("home server 2011"))
+                if (lowerCaseName.Contains("home server 2011"))
                     return "Windows Home Server 2011";
-                if (tempOSName.Contains("server 2008 r2"))
+                if (lowerCaseName.Contains("server 2008 r2"))
                     return "Windows Server 2008 R2";
-                if (tempOSName.Contains("server 2008"))
+                if (lowerCaseName.Contains("server 2008"))
                     return "Windows Server 2008";
             }
 
-            if (tempOSName.Contains("windows 11"))
+            if (lowerCaseName.Contains("windows 11"))
                 return "Windows 11";
-            if (tempOSName.Contains("windows 10"))
+            if (lowerCaseName.Contains("windows 10"))
                 return "Windows 10";
-            if (tempOSName.Contains("windows 8.1"))
+            if (lowerCaseName.Contains("windows 8.1"))
                 return "Windows 8.1";
-            if (tempOSName.Contains("windows 8"))
+            if (lowerCaseName.Contains("windows 8"))
                 return "Windows 8";
-            if (tempOSName.Contains("windows 7"))
+            if (lowerCaseName.Contains("windows 7"))
                 return "Windows 7";
-            if (tempOSName.Contains("windows vista"))
+            if (lowerCaseName.Contains("windows vista"))
                 return "Windows Vista";
-            if (tempOSName.Contains("windows xp"))
+            if (lowerCaseName.Contains("windows xp"))
                 return "Windows XP";
 
             // Unrecognized names are returned with "Microsoft " removed but otherwise in their
