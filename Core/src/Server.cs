@@ -319,7 +319,7 @@ namespace Core
             {
                 // Progress reports back on the synchronization context captured here, so the kill
                 // runs on the caller's context when one exists.
-                Progress<bool> timout = new(value =>
+                Progress<bool> timeout = new(value =>
                 {
                     if (Status != ServerStatus.Offline)
                     {
@@ -339,7 +339,7 @@ namespace Core
                 {
                     int countTotal = Globals.McssSettings.ServerInactivityKillCounter * 1000;
 
-                    RunInactivityCountdown(countTotal, timout, _inactivityCountdownCancelToken.Token);
+                    RunInactivityCountdown(countTotal, timeout, _inactivityCountdownCancelToken.Token);
                 });
             }
         }
@@ -585,16 +585,16 @@ namespace Core
 
             if (StartupLineTemplate.Contains($"{ServerType.FileExtension}"))
             {
-                string[] input = StartupLineTemplate.Split(' ');
+                string[] parts = StartupLineTemplate.Split(' ');
 
-                foreach (string o in input)
+                foreach (string part in parts)
                 {
-                    if (!o.Contains(ServerType.FileExtension))
+                    if (!part.Contains(ServerType.FileExtension))
                     {
                         continue;
                     }
                     
-                    return $@"{Path}{o.Trim(' ')}";
+                    return $@"{Path}{part.Trim(' ')}";
                 }
             }
 
@@ -605,7 +605,7 @@ namespace Core
         /// Blocks a pool thread for the whole duration. Cancellation is checked only after the
         /// sleep, so it suppresses the report but doesn't end the wait early.
         /// </summary>
-        private void RunInactivityCountdown(int count, IProgress<bool> timout, CancellationToken cancelToken)
+        private void RunInactivityCountdown(int count, IProgress<bool> timeout, CancellationToken cancelToken)
         {
             Thread.Sleep(count);
             
@@ -614,7 +614,7 @@ namespace Core
                 return;
             }
             
-            timout?.Report(true);
+            timeout?.Report(true);
         }
 
         /// <summary>

@@ -136,9 +136,9 @@ namespace Core.Scheduling
         /// <param name="taskGuids">Task ids</param>
         public void UnqueueTasks(IEnumerable<Guid> taskGuids)
         {
-            foreach (var task in taskGuids)
+            foreach (var taskGuid in taskGuids)
             {
-                this.UnqueueTask(task);
+                this.UnqueueTask(taskGuid);
             }
         }
 

@@ -64,10 +64,10 @@ namespace Core.Security
                 {
                     // Keys with this prefix are temporary session keys kept in plain text and
                     // compared directly; any other key is checked against a stored BCrypt hash.
-                    bool isDirectKeyComparaison = apiKey?.StartsWith("MCSS_AUTH_KEY_") ?? false;
+                    bool isDirectKeyComparison = apiKey?.StartsWith("MCSS_AUTH_KEY_") ?? false;
                     bool authenticationSuccess = false;
 
-                    if (isDirectKeyComparaison)
+                    if (isDirectKeyComparison)
                     {
                         authenticationSuccess = currentKey.Key == apiKey;
                     }
@@ -151,7 +151,7 @@ namespace Core.Security
         /// Returns false without changes when the name is taken in any letter case. The password is
         /// stored only as a BCrypt hash.
         /// </summary>
-        public static bool AddUser(string username, string plainPasword, bool enabled, bool isAdmin, bool hasAccessToAllServers, IDictionary<Guid, ServerPermissions> customServerAccessList)
+        public static bool AddUser(string username, string plainPassword, bool enabled, bool isAdmin, bool hasAccessToAllServers, IDictionary<Guid, ServerPermissions> customServerAccessList)
         {
             if (DoesUsernameExist(username))
             {
@@ -161,7 +161,7 @@ namespace Core.Security
             UserCredential userCredential = new UserCredential()
             {
                 Username = username,
-                Password = Hashing.CreateBCryptHash(plainPasword),
+                Password = Hashing.CreateBCryptHash(plainPassword),
                 IsEnabled = enabled,
                 IsAdmin = isAdmin,
                 HasAccessToAllServers = hasAccessToAllServers,

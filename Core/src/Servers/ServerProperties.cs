@@ -37,7 +37,7 @@ public class ServerProperties
         SetLevelSeed(GetLevelSeed());
         SetLevelType(GetLevelType());
         SetMaxBuildHeight(GetMaxBuildHeight());
-        SetMaxPlayers(this.GetMaxPlayers().ToString());
+        SetMaxPlayers(GetMaxPlayers().ToString());
         SetMaxTickTime(GetMaxTickTime());
         SetMaxWorldSize(GetMaxWorldSize());
         SetMotd(GetMotd());
@@ -52,7 +52,7 @@ public class ServerProperties
         SetRconPort(GetRconPort());
         SetResourcePack(GetResourcePack());
         SetResourcePackSha1(GetResourcePackSha1());
-        SetServerPort(this.GetServerPort().ToString());
+        SetServerPort(GetServerPort().ToString());
         SetSnooper(GetSnooper());
         SetSpawnAnimals(GetSpawnAnimals());
         SetSpawnMonsters(GetSpawnMonsters());
@@ -77,28 +77,28 @@ public class ServerProperties
     public ServerProperties(IEnumerable<string> configLines)
     {
         Random random = new();
-        foreach (string item in configLines)
+        foreach (string line in configLines)
         {
             // A line needs an '=' that is not its first character to count as a setting. Lines
             // such as "=x" are kept like comments instead.
-            if (item.Contains("=") && !item.StartsWith("="))
+            if (line.Contains("=") && !line.StartsWith("="))
             {
                 // Splits only at the first '='. Values may contain '=': "motd=a=b" gives key
                 // "motd" and value "a=b".
-                string[] array = item.Split(new char[1] { '=' }, 2);
-                string item2 = array[0];
-                string value = array[1];
+                string[] parts = line.Split(new[] { '=' }, 2);
+                string key = parts[0];
+                string value = parts[1];
                 // If a key appears twice, the first occurrence wins and later ones are ignored.
-                if (!_properties.ContainsKey(item2))
+                if (!_properties.ContainsKey(key))
                 {
-                    _properties.Add(item2, value);
+                    _properties.Add(key, value);
                 }
             }
-            else if (!string.IsNullOrEmpty(item))
+            else if (!string.IsNullOrEmpty(line))
             {
                 // Comment lines have no key of their own. They are stored as values under a random
                 // number so they stay in the map and get written back by ToString.
-                _properties.Add(random.Next().ToString(), item);
+                _properties.Add(random.Next().ToString(), line);
             }
         }
     }

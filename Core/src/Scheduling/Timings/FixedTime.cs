@@ -37,16 +37,15 @@ namespace Core.Scheduling.Timings
             var start = new DateTime(nowTimeZero.Year, nowTimeZero.Month, nowTimeZero.Day, this.Time.Hours, this.Time.Minutes, this.Time.Seconds);
 
             TimeSpan ts = start - nowTimeZero;
-            // Holds seconds despite its name; it is multiplied by 1000 below. For example, at
-            // 10:00:00 with Time 09:00 it is -3600, giving -3600000 + 86400000 = 82800000 ms, 23
-            // hours.
-            long milliseconds = Convert.ToInt64(ts.TotalSeconds);
+            // Whole seconds, multiplied by 1000 below. For example, at 10:00:00 with Time 09:00 it
+            // is -3600, giving -3600000 + 86400000 = 82800000 ms, 23 hours.
+            long seconds = Convert.ToInt64(ts.TotalSeconds);
             if (nowTimeZero < start)
             {
-                return milliseconds * 1000;
+                return seconds * 1000;
             }
 
-            return (milliseconds * 1000) + DayInMilliseconds;
+            return (seconds * 1000) + DayInMilliseconds;
         }
 
         public long GetTimeWhenToRepeat()
