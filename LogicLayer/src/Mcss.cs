@@ -44,7 +44,6 @@ namespace LogicLayer
             AppConfig conf = _data.LoadConfig();
             SavedCommands = ConfigTranslator.TranslateSavedCommandConfig(conf.SavedCommands);
             Globals.McssSettings = ConfigTranslator.TranslateSettingsConfig(conf.McssConfig);
-            Globals.McssSettings = ConfigTranslator.TranslateSettingsConfig(conf.McssConfig);
             List<ServerType> serverTypes = ConfigTranslator.TranslateServerTypeConfig(conf.ServerTypes);
 
             // A missing config file is written out at once using the defaults that were just
