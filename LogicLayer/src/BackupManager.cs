@@ -40,9 +40,9 @@ namespace LogicLayer
         /// <summary>
         /// Checks if the backup identifier already exists
         /// </summary>
-        /// <param name="guidOfBackupProfle">identifier to check for</param>
+        /// <param name="guidOfBackupProfile">identifier to check for</param>
         /// <returns>True if exists; false otherwise</returns>
-        public bool Exists(Guid guidOfBackupProfle, Guid guidOfServer) => GetBackupTemplates(guidOfServer).ContainsKey(guidOfBackupProfle);
+        public bool Exists(Guid guidOfBackupProfile, Guid guidOfServer) => GetBackupTemplates(guidOfServer).ContainsKey(guidOfBackupProfile);
 
         /// <summary>
         /// Throws if a profile with the same identifier already exists for this server, because

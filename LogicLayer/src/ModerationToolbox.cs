@@ -119,20 +119,20 @@ namespace LogicLayer
         /// The type parameter has the same name as the interface and hides it here, so
         /// deserialization uses the concrete type passed in by the caller.
         /// </summary>
-        private IEnumerable<IServerObject> GetObjectsFromConfigFile<IServerObject>(ConfigFile configFile, bool isBedrock)
+        private IEnumerable<T> GetObjectsFromConfigFile<T>(ConfigFile configFile, bool isBedrock)
         {
             try
             {
                 string rawJson = _data.ReadFromConfigFile(configFile, isBedrock);
                 if (string.IsNullOrEmpty(rawJson)) 
-                    return Enumerable.Empty<IServerObject>();
-                return JsonConvert.DeserializeObject<IEnumerable<IServerObject>>(rawJson);
+                    return Enumerable.Empty<T>();
+                return JsonConvert.DeserializeObject<IEnumerable<T>>(rawJson);
             }
             catch (Exception e)
             {
                 Logger.Error(e, $"Failed to convert {configFile}. {ServerPath}", nameof(ModerationToolbox));
                 // Malformed JSON is logged and treated as an empty list.
-                return Enumerable.Empty<IServerObject>();
+                return Enumerable.Empty<T>();
             }
         }
 

@@ -196,9 +196,9 @@ namespace LogicLayer
             System.Threading.Tasks.Task.Run(() => _data.FetchSystemInformation(systemInfoAdded));
         }
 
-        public bool ValidateJson(string yaml)
+        public bool ValidateJson(string json)
         {
-            return _data.ValidateJson(yaml);
+            return _data.ValidateJson(json);
         }
 
         public bool ValidateYaml(string yaml)

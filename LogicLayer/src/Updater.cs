@@ -148,7 +148,7 @@ namespace LogicLayer
         public void DownloadLatestVersion()
         {
             //Create the progress objects and assign the events to the functions respectively
-            var downloadProgressChanged = new Progress<int>(line => DownloadProgressChanged?.Invoke(line));
+            var downloadProgressChanged = new Progress<int>(progress => DownloadProgressChanged?.Invoke(progress));
             // Set inside the callback so restart is required only after a successful download,
             // never after a failure.
             var downloadCompleted = new Progress<string>(version =>
