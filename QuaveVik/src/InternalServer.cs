@@ -96,17 +96,17 @@ namespace QuaveVik
 
 				// The key is read from the "key" query parameter or the "apiKey" header; a failed
 				// check yields null, which rejects the request.
-				var apiV1Concern = CustomApiKeyAuthentication.Create()
+				var apiKeyConcern = CustomApiKeyAuthentication.Create()
 					.WithQueryParameter("key")
 					.WithHeader("apiKey")
-					.Authenticator(async (request, key) => Core.Security.Auth.Authenticate(key, out var isAdmin, out var isKeyBased, out var permissions)
-						? new RalnotiaApiKeyUser(key, isAdmin, isKeyBased ? BuildPermissionsFullAccess() : permissions)
+					.Authenticator(async (request, key) => Core.Security.Auth.Authenticate(key, out var isAdmin, out var allServersAreAuthorized, out var permissions)
+						? new RalnotiaApiKeyUser(key, isAdmin, allServersAreAuthorized ? BuildPermissionsFullAccess() : permissions)
 						: null
 				);
 
 				// Attaches the key check to the whole API layout, so both v1 and v2 require a
 				// valid key.
-				CustomApiKeyAuthentication.Authentication<LayoutBuilder>(apiLayout, apiV1Concern);
+				CustomApiKeyAuthentication.Authentication<LayoutBuilder>(apiLayout, apiKeyConcern);
 
 				var layout = Layout.Create()
 					.Add("api", apiLayout)

@@ -67,15 +67,15 @@ public static class ApiHelperMethodes
 
         var user = request.GetUser<RalnotiaApiKeyUser>();
         // FirstOrDefault on a dictionary yields a nullable KeyValuePair here because of the ?.
-        // chain, so plc is null only when there is no user.
-        var plc = user?.AuthorizedServers.Where(s => s.Key == guid).FirstOrDefault();
+        // chain, so authorizedServer is null only when there is no user.
+        var authorizedServer = user?.AuthorizedServers.Where(s => s.Key == guid).FirstOrDefault();
         // A missing server gives a default pair whose Value is null, which this check catches.
-        if (plc?.Value is null)
+        if (authorizedServer?.Value is null)
         {
             return false;
         }
 
-        return plc.Value.Value.HasPermission(permission);
+        return authorizedServer.Value.Value.HasPermission(permission);
     }
 
     /// <summary>
@@ -90,14 +90,14 @@ public static class ApiHelperMethodes
         }
 
         var user = request.GetUser<RalnotiaApiKeyUser>();
-        var plc = user?.AuthorizedServers.Where(s => s.Key == guid).FirstOrDefault();
-        if (plc?.Value is null)
+        var authorizedServer = user?.AuthorizedServers.Where(s => s.Key == guid).FirstOrDefault();
+        if (authorizedServer?.Value is null)
         {
             return false;
         }
 
         // Console permission skips the command filter entirely.
-        if (plc.Value.Value.HasPermission(ServerPermission.UseConsole))
+        if (authorizedServer.Value.Value.HasPermission(ServerPermission.UseConsole))
         {
             return true;
         }
@@ -172,9 +172,7 @@ public static class ApiHelperMethodes
     {
         var reader = new StreamReader(stream);
         reader.BaseStream.Seek(0, SeekOrigin.Begin);
-        string data = reader.ReadToEnd();
-
-        return data;
+        return reader.ReadToEnd();
     }
 
     #endregion
@@ -276,9 +274,9 @@ public static class ApiHelperMethodes
 
         // The empty dictionary stands in for a missing user so the filter below needs no null
         // check.
-        var getAuthorizedServers = user?.AuthorizedServers ?? new Dictionary<Guid, ServerPermissions>();
+        var authorizedServers = user?.AuthorizedServers ?? new Dictionary<Guid, ServerPermissions>();
 
-        return serverManager.Servers.Where(p => getAuthorizedServers.ContainsKey(p.Guid));
+        return serverManager.Servers.Where(p => authorizedServers.ContainsKey(p.Guid));
     }
 
     /// <summary>
@@ -288,9 +286,9 @@ public static class ApiHelperMethodes
     {
         var user = request.GetUser<RalnotiaApiKeyUser>();
 
-        var authorizedServers = user?.AuthorizedServers.Where(a => a.Key == serverId).FirstOrDefault();
+        var authorizedServer = user?.AuthorizedServers.Where(a => a.Key == serverId).FirstOrDefault();
 
-        return authorizedServers?.Value ?? new ServerPermissions();
+        return authorizedServer?.Value ?? new ServerPermissions();
     }
 
     public static IEnumerable<string> GetServerPermissions(IRequest request, Guid serverId)

@@ -8,18 +8,18 @@ namespace QuaveVik.Handlers;
 
 public class IndexHandlerBuilder : IHandlerBuilder<IndexHandlerBuilder>
 {
-    private readonly List<IConcernBuilder> _Concerns = new();
+    private readonly List<IConcernBuilder> _concerns = new();
 
     public IndexHandlerBuilder Add(IConcernBuilder concern)
     {
-        _Concerns.Add(concern);
+        _concerns.Add(concern);
         return this;
     }
 
     /// <summary>
     /// Concerns wrap the handler in the order they were added.
     /// </summary>
-    public IHandler Build(IHandler parent) => Concerns.Chain(parent, _Concerns, (p) => new IndexHandler(p));
+    public IHandler Build(IHandler parent) => Concerns.Chain(parent, _concerns, (p) => new IndexHandler(p));
 }
 
 public class IndexHandler : IHandler

@@ -12,8 +12,7 @@ public static class ImageHelper
     {
         try
         {
-            Image image = Image.FromFile(pathToImage);
-            return image;
+            return Image.FromFile(pathToImage);
         }
         catch (Exception e)
         {
