@@ -16,8 +16,6 @@ using GenHTTP.Modules.Webservices;
 using Newtonsoft.Json;
 using System.Drawing.Imaging;
 using Core.Security;
-using Core.Games;
-using QuaveVik.Payloads.Server.Request;
 using Core.WebApi;
 using QuaveVik.Params;
 

@@ -1,5 +1,4 @@
 using Core.Security;
-using Core.WebApiResponses.Auth;
 using GenHTTP.Api.Protocol;
 using Newtonsoft.Json;
 

@@ -1,5 +1,3 @@
-using Core.Games;
-
 namespace QuaveVik.Params
 {
 	/// <summary>

@@ -1,5 +1,3 @@
-using Core.Settings;
-
 namespace QuaveVik.Params
 {
     public enum RalnotiaSettingSection

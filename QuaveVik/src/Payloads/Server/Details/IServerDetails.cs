@@ -1,4 +1,3 @@
-using Core.Games;
 using Core.Security;
 using Core.Servers;
 
