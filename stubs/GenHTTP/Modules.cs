@@ -350,8 +350,6 @@ namespace GenHTTP.Modules.Basics
     public static class ResponseBuilderExtensions
     {
         public static IResponseBuilder Type(this IResponseBuilder builder, string contentType) => builder.Type(new FlexibleContentType(contentType));
-
-        public static IResponseBuilder Status(this IResponseBuilder builder, int code) => builder.Status((ResponseStatus)code);
     }
 }
 

@@ -47,14 +47,14 @@ namespace QuaveVik.Controllers
                 try
                 {
                     MemoryStream imageMemory = new MemoryStream();
-                    ((Image)userAvatar).Save(imageMemory, ImageFormat.Png);
+                    userAvatar.Save(imageMemory, ImageFormat.Png);
                     // Every image handed in here is a fresh one, loaded or made for this answer.
                     userAvatar.Dispose();
 
                     return request.Respond()
                                   .Content(new StreamContent(imageMemory, (ulong)imageMemory.Length, null))
                                   .Type("image/png")
-                                  .Status(200)
+                                  .Status(ResponseStatus.OK)
                                   .Build();
                 }
                 catch (Exception)

@@ -14,7 +14,6 @@ namespace QuaveVik.Payloads
 		/// <summary>
 		/// Not set by the constructor.
 		/// </summary>
-		private string _message;
 
 		public MultiStatusMessage(KeyValuePair<Guid, KeyValuePair<ResponseStatus, string>> response)
 		{
