@@ -32,19 +32,17 @@ namespace QuaveVik.Certificate
                     SubjectName = "CN=Example Host Manager",
                 }.Build();
 
-                var endpoint = new X509Certificate2Builder
+                var endpointBuilder = new X509Certificate2Builder
                 {
                     SubjectName = "CN=Example Host Manager API",
                     Issuer = issuer,
-                    Intermediate = false
-                }.Build();
+                    Intermediate = false,
+                    PfxPassword = Globals.McssSettings.CertificateSecret
+                };
+                var endpoint = endpointBuilder.Build();
 
-                // Export it with the private key.
-                var newCert = endpoint.Export(X509ContentType.Pfx, Globals.McssSettings.CertificateSecret);
-
-                // Save it to disk
-                // Make into file.
-                File.WriteAllBytes(Globals.PathCertificateFile, newCert);
+                // Save it to disk with the private key.
+                File.WriteAllBytes(Globals.PathCertificateFile, endpointBuilder.Pfx);
 
                 return endpoint;
             }

@@ -26,6 +26,17 @@ namespace QuaveVik.Certificate
         /// </summary>
         public bool Intermediate { get; set; } = true;
 
+        /// <summary>
+        /// The password that Pfx is saved with.
+        /// </summary>
+        public string PfxPassword { get; set; } = "transfer";
+
+        /// <summary>
+        /// The last built certificate with its private key, as PKCS#12. Mono's own export loses the
+        /// key of some certificates, so this is the form to save.
+        /// </summary>
+        public byte[] Pfx { get; private set; }
+
         public X509Certificate2 Build()
         {
             var random = new SecureRandom();
@@ -50,9 +61,9 @@ namespace QuaveVik.Certificate
             var store = new Pkcs12StoreBuilder().Build();
             store.SetKeyEntry("key", new AsymmetricKeyEntry(keyPair.Private), new[] { new X509CertificateEntry(certificate) });
             using var pfx = new MemoryStream();
-            const string transferPassword = "transfer";
-            store.Save(pfx, transferPassword.ToCharArray(), random);
-            return new X509Certificate2(pfx.ToArray(), transferPassword, X509KeyStorageFlags.Exportable);
+            store.Save(pfx, PfxPassword.ToCharArray(), random);
+            Pfx = pfx.ToArray();
+            return new X509Certificate2(Pfx, PfxPassword, X509KeyStorageFlags.Exportable);
         }
     }
 }
