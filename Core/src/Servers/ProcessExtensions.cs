@@ -22,25 +22,25 @@ internal static class ProcessExtensions
                 return Enumerable.Empty<Process>();
             }
 
-            var childs = new List<Process>();
+            var children = new List<Process>();
 
-            using var mos = new ManagementObjectSearcher(
+            using var searcher = new ManagementObjectSearcher(
                 $@"select * from Win32_Process where ParentProcessID={process.Id}"
             );
-            using var results = mos.Get();
+            using var results = searcher.Get();
 
             foreach (var managementBaseObject in results)
             {
-                var mo = (ManagementObject)managementBaseObject;
+                var managementObject = (ManagementObject)managementBaseObject;
 
                 // A child that exits between the query and this call makes GetProcessById throw,
                 // which drops the whole result to empty.
-                childs.Add(Process.GetProcessById(
-                    Convert.ToInt32(mo[@"ProcessID"]))
+                children.Add(Process.GetProcessById(
+                    Convert.ToInt32(managementObject[@"ProcessID"]))
                 );
             }
 
-            return childs;
+            return children;
         }
         catch (Exception ex)
         {
