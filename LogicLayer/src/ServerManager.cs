@@ -182,13 +182,14 @@ namespace LogicLayer
             {
                 // The progress callback may report the same server more than once. AddNewServer
                 // returns false for a server that is invalid or cannot be added, and then no
-                // creation event is raised, but the instance config is still saved.
-                if (AddNewServer(createdProgress.Server))
+                // creation event is raised, but the instance config is still saved. It is saved
+                // before the event, so a caller's edit on the event is not overwritten.
+                bool added = AddNewServer(createdProgress.Server);
+                SaveInstanceConfig(createdProgress.Server);
+                if (added)
                 {
                     NewServerCreated?.Invoke(new NewServerCreatedEventArgs(createdProgress));
                 }
-
-                SaveInstanceConfig(createdProgress.Server);
             });
 
             var newServer = CreateNewBaseServer(newServerDetails);
