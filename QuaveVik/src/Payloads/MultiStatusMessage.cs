@@ -11,10 +11,6 @@ namespace QuaveVik.Payloads
 		public int Status { get; set; }
 		public string Message { get; set; }
 
-		/// <summary>
-		/// Not set by the constructor.
-		/// </summary>
-
 		public MultiStatusMessage(KeyValuePair<Guid, KeyValuePair<ResponseStatus, string>> response)
 		{
 			ServerId = response.Key;
